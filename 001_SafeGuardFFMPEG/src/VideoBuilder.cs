@@ -311,11 +311,12 @@ namespace SafeGuard.FFMPEG
                     //---NEW
                     myprocess.StartInfo.Arguments =
                     " -r " + this.FrameRate.ToString() +
+                    " -i \"" + EscapeArgument(sourcefile) + "\"" +
                     " -b " + this.BitRate.ToString() +
                     " -s " + this.OutputSize.Width.ToString() + "x" + this.OutputSize.Height.ToString() +
                     " -qmin " + this.QualityMinimum.ToString() +
                     " -qmax " + this.QualityMaximum.ToString() +
-                    " -i \"" + EscapeArgument(sourcefile) + "\"" + " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
+                    " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
 
                     myprocess.EnableRaisingEvents = false;
                     myprocess.StartInfo.UseShellExecute = false;
@@ -516,10 +517,11 @@ namespace SafeGuard.FFMPEG
                             this.QualityMinimum = 2;
                             this.QualityMaximum = 2;
                         }
-                        _nprocess01.StartInfo.Arguments = " -r " + this.FrameRate.ToString() + ((BitRate > 0) ? " -b " + this.BitRate.ToString() : string.Empty) +
+                        _nprocess01.StartInfo.Arguments = " -r " + this.FrameRate.ToString() +
                       " -f image2pipe -vcodec mjpeg" +
-                      ((BitRate < 1) ? " -qmin " + this.QualityMinimum.ToString() + " -qmax " + this.QualityMaximum.ToString() : string.Empty) +
                       " -i pipe: -an -vcodec mpeg4" +
+                      ((BitRate > 0) ? " -b " + this.BitRate.ToString() : string.Empty) +
+                      ((BitRate < 1) ? " -qmin " + this.QualityMinimum.ToString() + " -qmax " + this.QualityMaximum.ToString() : string.Empty) +
                       ((OutputSize.Width > 0) ? " -s " + OutputSize.Width.ToString() + "x" + OutputSize.Height.ToString() : string.Empty) + " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
                     }
                     this.FFMPEGCommandLine = _nprocess01.StartInfo.Arguments;
