@@ -366,11 +366,11 @@ namespace SafeGuard.Server.Divis
                 this._debug_log.WriteToLog("_divis.GetNextPresetImage result : " + divisResult.ToString());
             }
 
-            if(divisResult == DivisHighLevelAPI.ConnectionStateInfo.DateData)
+            if(divisResult == DivisHighLevelAPI.ConnectionStateInfo.ImageFrameReceived)
             {
                 this._debug_log.WriteToLog("ImageFrameReceived");
 
-                // A DateData result can still come with null image data. In that case no event is
+                // A frame result can still come with null image data. In that case no event is
                 // raised and the last-image information is left as it was.
                 if ((imageData != null))
                 {

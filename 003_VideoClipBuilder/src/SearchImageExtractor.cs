@@ -265,7 +265,7 @@ namespace VideoClipBuilder
 				byte[] bitmap_data = g.BitmapToJpegToBuffer(image, Bookmark.GetImageLayoutParameters().ImageQuality);
 				int out_buffer_size = 0;
 
-				b_result = VideoBuilderForSteamingImages.StreamBuildImagesAdd(bitmap_data, ref out_buffer_size);
+				b_result = VideoBuilderForSteamingImages.StreamBuildImagesAdd(bitmap_data, out out_buffer_size);
 			}
 
 			if (!b_result)
@@ -377,9 +377,9 @@ namespace VideoClipBuilder
 
 				Logging.WriteToLog("Connect Result : " + con_state.ToString());
 
-				// Any state but ConnectSucceeded counts as failure, raises SearchCompleted and
+				// Any state but LoginSuccess counts as failure, raises SearchCompleted and
 				// returns -1, even though the site was added.
-				if (con_state != DivisHighLevelAPI.ConnectionStateInfo.ConnectSucceeded)
+				if (con_state != DivisHighLevelAPI.ConnectionStateInfo.LoginSuccess)
 				{
 					result = -1;
 
@@ -480,7 +480,7 @@ namespace VideoClipBuilder
 				this._SetCustomEncoderSettings();
 
 				string return_message = String.Empty;
-				if (VideoBuilderForSteamingImages.BeginStreamBuild(ref return_message))
+				if (VideoBuilderForSteamingImages.BeginStreamBuild(out return_message))
 				{
 					StartSearch(_search_params.SiteIndex,
 								Bookmark.CameraNumber,

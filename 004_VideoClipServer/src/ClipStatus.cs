@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
-using SafeGuard.FFMPEG.VideoBuilder;
 using SafeGuard.Utilities;
-using SafeGuard.Utilities.XML;
 using SafeGuard.Utilities.Logging;
 using VideoClipBuilder.Common;
+using VideoClipBuilder.Common.ServiceContract;
+using UserInformation = VideoClipBuilder.Common.UserInformation;
 
 namespace VideoClipServer
 {

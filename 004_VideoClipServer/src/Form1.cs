@@ -610,7 +610,7 @@ namespace VideoClipServer
                     int[] resolution = (int[])_storage.Get(STORAGE_KEY_BACKUP_CAMERARESOLUTION);
                     for (int i = 0; i < resolution.Length; i++)
                     {
-                        du.SetCameraFrameRate(i, resolution[i]);
+                        du.SetCameraResolution(i, resolution[i]);
                     }
                 }
                 // The same schedule string is applied to every camera up to the current maximum,

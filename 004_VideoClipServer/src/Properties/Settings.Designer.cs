@@ -12,5 +12,23 @@ namespace VideoClipServer.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("DVR SYSTEM/DVRMain")]
+        public string DVRMainExecutable {
+            get {
+                return ((string)(this["DVRMainExecutable"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string DVRAddress {
+            get {
+                return ((string)(this["DVRAddress"]));
+            }
+        }
     }
 }
