@@ -230,11 +230,20 @@ namespace VideoClipServer
         #endregion
 
         #region Files to run and DVR restarts
+        /// <summary>
+        /// Starts the file; the message stays empty when it started and holds the reason otherwise
+        /// (a missing file is reported here, since a shell may otherwise accept it and fail later).
+        /// </summary>
         private void _clip_status_ExecuteFileRequest(object sender, ClipStatus.ExecuteFileEventArgs e)
         {
             e.ErrorMessage = string.Empty;
             try
             {
+                if (!File.Exists(e.Filename))
+                {
+                    e.ErrorMessage = "File not found : " + e.Filename;
+                    return;
+                }
                 Process.Start(e.Filename);
             }
             catch (Exception ex)
@@ -245,11 +254,17 @@ namespace VideoClipServer
 
         /// <summary>
         /// Ends the DVR main program's process, found by the name of its executable (a setting,
-        /// under the program files folder like the DVR's other files), and starts it again.
+        /// under the program files folder like the DVR's other files), and starts it again. When the
+        /// executable is missing the running program is left alone and the reason is reported.
         /// </summary>
         private void _clip_status_RestartDVRMainRequest(object sender, ClipStatus.RestartDVRMainEventArgs e)
         {
             string executable = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), Properties.Settings.Default.DVRMainExecutable);
+            if (!File.Exists(executable))
+            {
+                e.ErrorMessage = "DVR main program not found : " + Path.GetFullPath(executable);
+                return;
+            }
             try
             {
                 foreach (Process process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(executable)))

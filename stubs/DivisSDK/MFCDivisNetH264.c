@@ -2,7 +2,8 @@
  * MFCDivisNetH264.c - a stand-in for the recorder's SDK (MFCDivisNetH264.dll) for running on
  * Linux. It is not the SDK and talks to no recorder: it plays a small DVR of its own, written
  * from how SafeGuard.Server.Divis (DivisHighLevelAPI) calls it, and exports only the imports
- * that class calls.
+ * that class calls (GetSecondsWithImages is imported, but only an uncalled private method
+ * uses it, so it is left out like the relay and starting-minute imports).
  *
  * The pretend recorder:
  *  - has CAMERAS cameras (numbered from 0) that recorded every second up to now (local time);
@@ -18,10 +19,12 @@
  *    index it lacks up to 32, then LIVE_FPS frames a second until DisconnectChannel;
  *  - frames are 24-bit (B,G,R bytes) FRAME_W x -FRAME_H (negative: rows top-down), drawn from
  *    the time and camera: a background colour per camera, the time and date written in digits
- *    at the top, the camera number at the top right and a bar whose x follows the second.
+ *    at the top, the camera number at the top right, a white line across rows 66-67 and
+ *    below it a bar whose x follows the second.
  *
- * Callbacks never come inside a call: each call queues them and a worker thread (pthread)
- * delivers them CALLBACK_DELAY_MS later, in order, outside the lock.
+ * Callbacks never come inside a call: each call queues them and they are delivered
+ * CALLBACK_DELAY_MS later, in order, outside the lock, from short-lived threads (pthreads)
+ * that a clock thread starts, so that a program can exit without UnInitializeSDK.
  */
 #include <pthread.h>
 #include <stdio.h>
@@ -98,7 +101,7 @@ typedef struct
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_t worker;
-static int running;
+static int running, delivering;
 static event_t *queue_head, *queue_tail;
 static site_t sites[MAX_SITES];
 static channel_t channels[MAX_CHANNELS];
@@ -222,7 +225,7 @@ static search_header_t *header_of(time_t t)
     return h;
 }
 
-/* ---- worker thread ---------------------------------------------------------------------- */
+/* ---- threads ---------------------------------------------------------------------------- */
 
 static void deliver(event_t *e)
 {
@@ -238,12 +241,44 @@ static void deliver(event_t *e)
     free(e);
 }
 
+/* Takes the first queued event if it is due; the caller holds the lock. */
+static event_t *take_due(void)
+{
+    event_t *e = queue_head;
+    if (!e || e->due_ms > now_ms())
+        return NULL;
+    queue_head = e->next;
+    if (!queue_head) queue_tail = NULL;
+    return e;
+}
+
+/*
+ * Delivers the due events in order, then ends. A thread that has called into Mono keeps the
+ * process from exiting while it lives, so callbacks come from these short-lived threads (one
+ * at a time) and never from the clock thread below.
+ */
+static void *deliver_due(void *arg)
+{
+    (void)arg;
+    for (;;)
+    {
+        pthread_mutex_lock(&lock);
+        event_t *e = take_due();
+        if (!e)
+            delivering = 0;
+        pthread_mutex_unlock(&lock);
+        if (!e)
+            return NULL;
+        deliver(e);
+    }
+}
+
+/* The clock: makes live frames and starts a delivery thread when events fall due. */
 static void *work(void *arg)
 {
     (void)arg;
     for (;;)
     {
-        event_t *e = NULL;
         long long now = now_ms();
 
         pthread_mutex_lock(&lock);
@@ -252,32 +287,27 @@ static void *work(void *arg)
             pthread_mutex_unlock(&lock);
             break;
         }
-        if (queue_head && queue_head->due_ms <= now)
+        for (int ch = 0; ch < MAX_CHANNELS; ch++)
         {
-            e = queue_head;
-            queue_head = e->next;
-            if (!queue_head) queue_tail = NULL;
-        }
-        else
-        {
-            /* Live frames for channels streaming a camera the recorder has. */
-            for (int ch = 0; ch < MAX_CHANNELS; ch++)
+            channel_t *c = &channels[ch];
+            if (live(ch) && c->camera < CAMERAS && now >= c->next_frame_ms)
             {
-                channel_t *c = &channels[ch];
-                if (live(ch) && c->camera < CAMERAS && now >= c->next_frame_ms)
-                {
-                    c->next_frame_ms = now + 1000 / LIVE_FPS;
-                    post(TO_GENERAL, c->site, ST_FRAME, ch, c->camera, NULL, 0, FRAME_W, -FRAME_H,
-                         draw_frame(time(NULL), c->camera), FRAME_W * FRAME_H * 3);
-                }
+                c->next_frame_ms = now + 1000 / LIVE_FPS;
+                post(TO_GENERAL, c->site, ST_FRAME, ch, c->camera, NULL, 0, FRAME_W, -FRAME_H,
+                     draw_frame(time(NULL), c->camera), FRAME_W * FRAME_H * 3);
             }
         }
+        if (!delivering && queue_head && queue_head->due_ms <= now)
+        {
+            pthread_t t;
+            pthread_attr_t attr;
+            pthread_attr_init(&attr);
+            pthread_attr_setdetachstate(&attr, PTHREAD_CREATE_DETACHED);
+            delivering = (pthread_create(&t, &attr, deliver_due, NULL) == 0);
+            pthread_attr_destroy(&attr);
+        }
         pthread_mutex_unlock(&lock);
-
-        if (e)
-            deliver(e);
-        else
-            usleep(2000);
+        usleep(2000);
     }
     return NULL;
 }
