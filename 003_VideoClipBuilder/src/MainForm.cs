@@ -29,7 +29,7 @@ namespace VideoClipBuilder
 		#region Private fields
 		private string _bookmark_id = string.Empty;
 		private int _port = new SafeGuard.Server.Divis.DivisHighLevelAPI.ConnectionParameters.VideoClipServerInfo().Port;
-		private bool _show_interface = true;
+		private bool _show_interface = false;
 		private ChannelFactory<IClipStatus> _factory;
 		private IClipStatus _server;
 		private BookmarkDetails _bookmark;
@@ -37,6 +37,8 @@ namespace VideoClipBuilder
 		private VideoBuilder _video_builder = new VideoBuilder();
 		private DebugLogging _debug_log = new DebugLogging();
 		private int _finished = 0;
+		private int _mode = 0;
+		private int _percent = 0;
 		#endregion
 
 		public MainForm()
@@ -157,8 +159,8 @@ namespace VideoClipBuilder
 				return;
 			}
 
-			_ShowStatus("Building video, " + (e.ImageCount + 1).ToString() + " frames");
 			_SendProgress(0, 100, false, true, string.Empty);
+			_ShowStatus("Building video, " + (e.ImageCount + 1).ToString() + " frames");
 			string message;
 			string request_id;
 			if (!_video_builder.StreamBuildComplete(out message))
@@ -183,14 +185,19 @@ namespace VideoClipBuilder
 		}
 
 		/// <summary>
-		/// Reports the end of the request once, disconnects from the DVR and closes.
+		/// Reports the end of the request once, disconnects from the DVR and closes. A failure is
+		/// reported in the step and at the percentage it had reached, so the server's window shows
+		/// how far the request came; a success ends the build step at 100.
 		/// </summary>
 		private void _Finish(bool success, string message)
 		{
 			if (Interlocked.Exchange(ref _finished, 1) == 1)
 				return;
 
-			_SendProgress(1, success ? 100 : 0, true, success, message);
+			if (success)
+				_SendProgress(1, 100, true, true, message);
+			else
+				_SendProgress(_mode, _percent, true, false, message);
 			if (_extractor != null)
 			{
 				_extractor.Disconnect();
@@ -207,7 +214,12 @@ namespace VideoClipBuilder
 			progress.Completed = completed;
 			progress.Success = success;
 			progress.StatusMessage = message;
-			_ShowStatus(message);
+			_mode = mode;
+			_percent = percent;
+			if (completed)
+				_ShowStatus(success ? "Completed" : "Failed, " + message);
+			else
+				_ShowStatus((mode == 0 ? "Searching, " : "Building video, ") + percent.ToString() + "%");
 			try
 			{
 				_server.ProgressUpdate(progress);

@@ -144,6 +144,8 @@ namespace VideoClipServer
             progress.ID = bookmark.ID;
             progress.Mode = 0;
             progress.PercentageDone = 0;
+            // Nothing has failed yet, so the server's window shows the new request as OK.
+            progress.Success = true;
             lock (_sync)
             {
                 _bookmarks[bookmark.ID] = bookmark;
@@ -153,11 +155,15 @@ namespace VideoClipServer
             try
             {
                 string builder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), BUILDER_EXE);
-                Process.Start(builder, bookmark.ID + " " + this.Port.ToString());
+                // The ID is quoted, so one holding spaces reaches the builder as one argument.
+                using (Process.Start(builder, "\"" + bookmark.ID + "\" " + this.Port.ToString()))
+                {
+                }
                 e.Success = true;
             }
             catch (Exception ex)
             {
+                progress.Success = false;
                 progress.Completed = true;
                 progress.StatusMessage = "Failed to start " + BUILDER_EXE + ", " + ex.Message;
             }
@@ -220,8 +226,38 @@ namespace VideoClipServer
             e.Folder = storage.StorageFolder;
         }
 
+        /// <summary>
+        /// The first event of each transfer, by file ID, until the transfer has all its bytes.
+        /// </summary>
+        private Dictionary<string, ClipStatus.FileProgressEventArgs> _transfers = new Dictionary<string, ClipStatus.FileProgressEventArgs>();
+
+        /// <summary>
+        /// Passes a transfer's progress on to the window. The events of the chunks after the first
+        /// carry neither the file's name nor its size, so both are taken from the first event.
+        /// </summary>
         private void _clip_status_FileProgress(object sender, ClipStatus.FileProgressEventArgs e)
         {
+            if (e.FileID != null)
+            {
+                lock (_sync)
+                {
+                    ClipStatus.FileProgressEventArgs first;
+                    if (!string.IsNullOrEmpty(e.Filename))
+                    {
+                        _transfers[e.FileID] = e;
+                    }
+                    else if (_transfers.TryGetValue(e.FileID, out first))
+                    {
+                        e.Filename = first.Filename;
+                        e.FileSize = first.FileSize;
+                    }
+                    if (e.LengthTransferred >= e.FileSize)
+                    {
+                        _transfers.Remove(e.FileID);
+                    }
+                }
+            }
+
             if (this.FileDownloadProgress != null)
             {
                 this.FileDownloadProgress(this, e);
@@ -404,7 +440,16 @@ namespace VideoClipServer
                     e.OutData[key] = du.GetSystemTime();
                     break;
                 case ClipStatus.SystemActions.SetTime:
-                    du.SetSystemTime((DateTime)e.InData[key]);
+                    try
+                    {
+                        du.SetSystemTime((DateTime)e.InData[key]);
+                    }
+                    catch (Exception ex)
+                    {
+                        // No right to set the clock, or no way to here (mono: not supported).
+                        e.Success = false;
+                        e.Message = ex.Message;
+                    }
                     break;
                 case ClipStatus.SystemActions.Version:
                     e.OutData[key] = Assembly.GetExecutingAssembly().GetName().Version.Major;
@@ -475,7 +520,8 @@ namespace VideoClipServer
         }
 
         /// <summary>
-        /// Copies the debug log files into the documents folder, or deletes them.
+        /// Copies the debug log files into the documents folder, or deletes them with the copies
+        /// made there.
         /// </summary>
         private bool _CopyDebugLogs(bool delete)
         {
@@ -486,10 +532,14 @@ namespace VideoClipServer
                 {
                     try
                     {
+                        string copy = Path.Combine(OperatingSystem.GetMyDocumentsFolder(), Path.GetFileName(file));
                         if (delete)
+                        {
+                            File.Delete(copy);
                             File.Delete(file);
+                        }
                         else
-                            File.Copy(file, Path.Combine(OperatingSystem.GetMyDocumentsFolder(), Path.GetFileName(file)), true);
+                            File.Copy(file, copy, true);
                     }
                     catch (Exception ex)
                     {
@@ -517,6 +567,9 @@ namespace VideoClipServer
             DivisHighLevelAPI divis = new DivisHighLevelAPI();
             divis.Initialize();
             DivisHighLevelAPI.ConnectionParameters connection = new DivisHighLevelAPI.ConnectionParameters();
+            // One site key for every check: the SDK keeps a site per key, and a new key each time
+            // (AddSite makes one up when it is empty) would use its sites up.
+            connection.SiteKey = PROGRAM_NAME;
             connection.IPAddress = Properties.Settings.Default.DVRAddress;
             connection.GeneralPort = du.GetPortNumber(DVRMainUtilities.PortNames.Video);
             connection.Username = user.Name;
