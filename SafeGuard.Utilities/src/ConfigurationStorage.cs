@@ -95,10 +95,13 @@ namespace SafeGuard.Utilities
             _Set(true, key, value);
         }
 
+        #endregion
+
+        #region Private methods
         /// <summary>
         /// Writes both tables to the storage file.
         /// </summary>
-        public void Save()
+        private void _Save()
         {
             lock (_sync)
             {
@@ -110,9 +113,6 @@ namespace SafeGuard.Utilities
                 }
             }
         }
-        #endregion
-
-        #region Private methods
         private object _Get(bool is_private, string key)
         {
             lock (_sync)
@@ -131,7 +131,7 @@ namespace SafeGuard.Utilities
             }
             if (this.AutoSave)
             {
-                Save();
+                _Save();
             }
         }
 
