@@ -11,14 +11,6 @@ using Xunit;
 namespace VideoClip.Tests
 {
     /// <summary>
-    /// DVRSettingsTests change the process's working directory and systemroot: they run alone.
-    /// </summary>
-    [CollectionDefinition("DVR settings files", DisableParallelization = true)]
-    public class DVRSettingsFilesCollection
-    {
-    }
-
-    /// <summary>
     /// The rules the server's DVR settings rest on, through DVRMainUtilities on a temporary copy
     /// of the DVR stand-in's files (stubs/DVR: Windows/AngelCam.dat and DVR SYSTEM/PT/*.ini).
     /// </summary>
@@ -26,40 +18,20 @@ namespace VideoClip.Tests
     public class DVRSettingsTests : IDisposable
     {
         #region Private fields
+        private readonly DVRFiles _files = new DVRFiles();
         private readonly string _root;
-        private readonly string _old_directory;
-        private readonly string _old_systemroot;
         private readonly DVRMainUtilities _dvr;
         #endregion
 
         public DVRSettingsTests()
         {
-            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "DVR")))
-            {
-                folder = folder.Parent;
-            }
-            string source = Path.Combine(folder.FullName, "stubs", "DVR");
-            _root = Path.Combine(Path.GetTempPath(), "dvr-settings-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string copy = _root + file.Substring(source.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-
-            _old_directory = Environment.CurrentDirectory;
-            _old_systemroot = Environment.GetEnvironmentVariable("systemroot");
-            Environment.CurrentDirectory = _root;
-            Environment.SetEnvironmentVariable("systemroot", Path.Combine(_root, "Windows"));
+            _root = _files.Root;
             _dvr = new DVRMainUtilities();
         }
 
         public void Dispose()
         {
-            Environment.CurrentDirectory = _old_directory;
-            Environment.SetEnvironmentVariable("systemroot", _old_systemroot);
-            Directory.Delete(_root, true);
+            _files.Dispose();
         }
 
         #region Tests

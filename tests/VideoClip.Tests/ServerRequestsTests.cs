@@ -30,13 +30,10 @@ namespace VideoClip.Tests
     public class ServerRequestsTests : IDisposable
     {
         #region Private fields
-        private const string USERS_KEY = @"Software\VB and VBA Program Settings\B612DVR\USER";
-        private static readonly string[] VARIABLES = { "systemroot", "XDG_CONFIG_HOME" };
-        private static readonly RegistryKey[] _hives = { Registry.LocalMachine, Registry.CurrentUser };
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "server-requests-" + Guid.NewGuid().ToString("N"));
-        private readonly string _old_directory = Environment.CurrentDirectory;
-        private readonly string[] _old_variables = VARIABLES.Select(Environment.GetEnvironmentVariable).ToArray();
-        private readonly List<Dictionary<string, object>> _old_users = new List<Dictionary<string, object>>();
+        private const string USERS_KEY = DVRFiles.USERS_KEY;
+        private readonly DVRFiles _files = new DVRFiles();
+        private readonly string _root;
+        private readonly string _old_config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly ServerEngine _engine = new ServerEngine();
         private readonly ChannelFactory<IClipStatus> _factory;
         private readonly IClipStatus _client;
@@ -44,28 +41,10 @@ namespace VideoClip.Tests
 
         public ServerRequestsTests()
         {
-            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "DVR")))
-            {
-                folder = folder.Parent;
-            }
-            string source = Path.Combine(folder.FullName, "stubs", "DVR");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(_root + file.Substring(source.Length)));
-                File.Copy(file, _root + file.Substring(source.Length));
-            }
-            Environment.CurrentDirectory = _root;
-            Environment.SetEnvironmentVariable(VARIABLES[0], Path.Combine(_root, "Windows"));
-            Environment.SetEnvironmentVariable(VARIABLES[1], Path.Combine(_root, "config"));
-            foreach (RegistryKey hive in _hives)
-            {
-                using (RegistryKey key = hive.OpenSubKey(USERS_KEY))
-                {
-                    _old_users.Add((key == null) ? null : key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n)));
-                }
-                hive.DeleteSubKeyTree(USERS_KEY, false);
-            }
+            _root = _files.Root;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
+            Registry.LocalMachine.DeleteSubKeyTree(USERS_KEY, false);
+            Registry.CurrentUser.DeleteSubKeyTree(USERS_KEY, false);
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -80,23 +59,8 @@ namespace VideoClip.Tests
         {
             _factory.Abort();
             _engine.Stop();
-            for (int i = 0; i < _hives.Length; i++)
-            {
-                _hives[i].DeleteSubKeyTree(USERS_KEY, false);
-                foreach (KeyValuePair<string, object> value in _old_users[i] ?? new Dictionary<string, object>())
-                {
-                    using (RegistryKey key = _hives[i].CreateSubKey(USERS_KEY))
-                    {
-                        key.SetValue(value.Key, value.Value);
-                    }
-                }
-            }
-            Environment.CurrentDirectory = _old_directory;
-            for (int i = 0; i < VARIABLES.Length; i++)
-            {
-                Environment.SetEnvironmentVariable(VARIABLES[i], _old_variables[i]);
-            }
-            Directory.Delete(_root, true);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _old_config);
+            _files.Dispose();
         }
 
         #region Tests

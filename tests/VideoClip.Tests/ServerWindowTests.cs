@@ -27,45 +27,22 @@ namespace VideoClip.Tests
     public class ServerWindowTests : IDisposable
     {
         #region Private fields
-        private const string USERS_KEY = @"Software\VB and VBA Program Settings\B612DVR\USER";
+        private const string USERS_KEY = DVRFiles.USERS_KEY;
         private const BindingFlags HIDDEN = BindingFlags.Instance | BindingFlags.NonPublic;
-        private readonly string _root;
-        private readonly string _old_directory;
-        private readonly string _old_systemroot;
+        private readonly DVRFiles _files;
         private readonly string _storage_file;
         private readonly byte[] _old_storage;
-        private readonly Dictionary<string, object> _old_users;
         private Form1 _form;
         private Thread _ui;
         #endregion
 
         public ServerWindowTests()
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(USERS_KEY))
-            {
-                _old_users = (key == null) ? null : key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
-            }
             _storage_file = Path.Combine(_Storage().StorageFolder, "storage.dat");
             _old_storage = File.Exists(_storage_file) ? File.ReadAllBytes(_storage_file) : null;
             File.Delete(_storage_file); // every test starts from an empty storage
 
-            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "DVR")))
-            {
-                folder = folder.Parent;
-            }
-            string source = Path.Combine(folder.FullName, "stubs", "DVR");
-            _root = Path.Combine(Path.GetTempPath(), "server-window-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string copy = _root + file.Substring(source.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            _old_directory = Environment.CurrentDirectory;
-            _old_systemroot = Environment.GetEnvironmentVariable("systemroot");
-            Environment.CurrentDirectory = _root;
-            Environment.SetEnvironmentVariable("systemroot", Path.Combine(_root, "Windows"));
+            _files = new DVRFiles();
         }
 
         public void Dispose()
@@ -84,26 +61,12 @@ namespace VideoClip.Tests
                     }
                 }
             }
-            Environment.CurrentDirectory = _old_directory;
-            Environment.SetEnvironmentVariable("systemroot", _old_systemroot);
-            Directory.Delete(_root, true);
             File.Delete(_storage_file);
             if (_old_storage != null)
             {
                 File.WriteAllBytes(_storage_file, _old_storage);
             }
-            // Through the registry API, so that Mono's cached keys agree with the files.
-            Registry.LocalMachine.DeleteSubKeyTree(USERS_KEY, false);
-            if (_old_users != null)
-            {
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(USERS_KEY))
-                {
-                    foreach (KeyValuePair<string, object> value in _old_users)
-                    {
-                        key.SetValue(value.Key, value.Value);
-                    }
-                }
-            }
+            _files.Dispose();
         }
 
         #region Tests
