@@ -45,6 +45,10 @@ namespace VideoClipServer
         private object _sync = new object();
         private Dictionary<string, BookmarkDetails> _bookmarks = new Dictionary<string, BookmarkDetails>();
         private Dictionary<string, ProgressDetails> _progress = new Dictionary<string, ProgressDetails>();
+        /// <summary>
+        /// The first event of each file transfer, by file ID, until the transfer has all its bytes.
+        /// </summary>
+        private Dictionary<string, ClipStatus.FileProgressEventArgs> _transfers = new Dictionary<string, ClipStatus.FileProgressEventArgs>();
         #endregion
 
         #region Events
@@ -225,11 +229,6 @@ namespace VideoClipServer
             storage.ApplicationName = PROGRAM_NAME;
             e.Folder = storage.StorageFolder;
         }
-
-        /// <summary>
-        /// The first event of each transfer, by file ID, until the transfer has all its bytes.
-        /// </summary>
-        private Dictionary<string, ClipStatus.FileProgressEventArgs> _transfers = new Dictionary<string, ClipStatus.FileProgressEventArgs>();
 
         /// <summary>
         /// Passes a transfer's progress on to the window. The events of the chunks after the first
