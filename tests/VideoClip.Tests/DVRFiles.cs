@@ -59,7 +59,7 @@ namespace VideoClip.Tests
         }
 
         /// <summary>
-        /// The copy's folder: Windows/AngelCam.dat and DVR SYSTEM/ below it.
+        /// The copy's folder: Windows/AngelCam.dat, DVR SYSTEM/, Registry/ and TightVNC/ below it.
         /// </summary>
         public string Root { get; private set; }
 
