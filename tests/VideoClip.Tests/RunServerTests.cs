@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using SafeGuard.Utilities;
@@ -42,10 +40,7 @@ namespace VideoClip.Tests
         [Fact]
         public void StandInRegistry_GivesTheDefaultUserAndVNCPort_AndKeepsAddedUsersAcrossStarts()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = ServerWindowTests._FreePort();
             string old_config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
             new ConfigurationStorage { ApplicationName = "Video Clip Server", AutoSave = true }.Set("port", port);

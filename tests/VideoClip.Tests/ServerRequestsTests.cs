@@ -4,8 +4,6 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
@@ -46,10 +44,7 @@ namespace VideoClip.Tests
             Registry.LocalMachine.DeleteSubKeyTree(USERS_KEY, false);
             Registry.CurrentUser.DeleteSubKeyTree(USERS_KEY, false);
 
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _engine.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            _engine.Port = ServerWindowTests._FreePort();
             Assert.True(_engine.Start());
             _factory = ServiceConnection.CreateFactory<IClipStatus>("127.0.0.1", _engine.Port, "ClipStatus");
             _client = _factory.CreateChannel();

@@ -265,7 +265,7 @@ namespace VideoClip.Tests
             }
         }
 
-        private static int _FreePort()
+        internal static int _FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
