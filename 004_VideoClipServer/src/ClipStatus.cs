@@ -144,6 +144,15 @@ namespace VideoClipServer
         }
 
         /// <summary>
+        /// The types a build's bytes may hold: a BookmarkDetails and what it is made of
+        /// </summary>
+        private static readonly Type[] BUILD_PARAMS_TYPES = { typeof( BookmarkDetails ), typeof( BuildParameters ),
+            typeof( SafeGuard.Utilities.UI.CaptionParameters ), typeof( System.Drawing.Size ), typeof( System.Drawing.Color ),
+            typeof( SafeGuard.Server.Divis.DivisHighLevelAPI.ConnectionParameters ),
+            typeof( SafeGuard.Server.Divis.DivisHighLevelAPI.ConnectionParameters.VideoClipServerInfo ),
+            typeof( Dictionary<string, object> ), typeof( KeyValuePair<string, object> ), EqualityComparer<string>.Default.GetType() };
+
+        /// <summary>
         /// Receives the call for starting a new build and is converted to a notification
         /// event
         /// </summary>
@@ -155,7 +164,7 @@ namespace VideoClipServer
             if ( SubmitBuildReceived != null )
             {
                 Binary.Serialize serialize = new Binary.Serialize();
-                args.BuildParams = (BookmarkDetails)( object )serialize.FromArray( build_params );
+                args.BuildParams = (BookmarkDetails)( object )serialize.FromArray( build_params, BUILD_PARAMS_TYPES );
                 if ( args.BuildParams != null )
                 {
                     SubmitBuildReceived( this, args );
@@ -993,7 +1002,7 @@ namespace VideoClipServer
 
         /// <summary>
         /// Checks the specified filename for path information, if not found it will assume a path
-        /// of "My Documents"
+        /// of "My Documents" and keep only the name's last part
         /// </summary>
         /// <param name="filename"></param>
         /// <returns></returns>
@@ -1001,7 +1010,7 @@ namespace VideoClipServer
         {
             if ( !string.IsNullOrEmpty( filename ) && System.IO.Path.GetPathRoot( filename ) == string.Empty )
             {
-                filename = System.IO.Path.Combine( OperatingSystem.GetMyDocumentsFolder(), filename );
+                filename = System.IO.Path.Combine( OperatingSystem.GetMyDocumentsFolder(), System.IO.Path.GetFileName( filename ) );
             }
             return filename;
         }
@@ -1368,10 +1377,11 @@ namespace VideoClipServer
             bool result = true;
             try
             {
-                System.IO.File.Delete(System.IO.Path.Combine(OperatingSystem.GetMyDocumentsFolder(), filename));
+                System.IO.File.Delete(System.IO.Path.Combine(OperatingSystem.GetMyDocumentsFolder(), System.IO.Path.GetFileName(filename)));
             }
             catch (Exception)
             {
+                result = false;
             }
             return result;
         }

@@ -497,6 +497,11 @@ namespace VideoClipServer
                     // For example, Index 3 gives pantype3.ini. No increment is applied, unlike in
                     // GetPTZTypeInformation.
                     string ptfile = GetPTZTypeFile(ptz_params.Index, out original_divis_filename);                    
+                    // Without an original pantype file no copy was written, so there is nothing to load.
+                    if (String.IsNullOrEmpty(original_divis_filename))
+                    {
+                        return retVal;
+                    }
 
                     // The DATAEX section is assumed to exist here; if it is missing, cam is null
                     // and the Set calls below throw.
@@ -576,12 +581,12 @@ namespace VideoClipServer
                 if ((cam != null) && (cam.Get(INI_KEY_CAMERA_PTZ_ENABLED, STATUS_NOT_ENABLED) == STATUS_ENABLED))
                 {
                     retVal = new PTZCameraTypeParameters();
-                    retVal.Index = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_TYPENUMBER, "0"));
+                    retVal.Index = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_TYPENUMBER, "0")) + 1; // ini vs. divis
 
                     // If the type file cannot be read, the bare object with only Index set is
                     // kept. The per-camera values below then overwrite anything that was taken
                     // from the type file.
-                    retVal = GetPTZTypeInformation(retVal.Index) ?? retVal;
+                    retVal = GetPTZTypeInformation(retVal.Index - 1) ?? retVal;
                     
                     // The stored zero-based numbers become one-based. For example, PT_NO 0 becomes
                     // PTZid 1.

@@ -99,7 +99,7 @@ namespace VideoClipServer
             // of Timeout.Infinite stops it from repeating. The timer callback runs on a
             // thread-pool thread, so _DoServerShutdown has to marshal back to the UI thread
             // itself.
-            System.Threading.Timer shutdown = new System.Threading.Timer(_DoServerShutdown, null, 1000, Timeout.Infinite);
+            _shutdown_timer = new System.Threading.Timer(_DoServerShutdown, null, 1000, Timeout.Infinite);
 
         }
 
@@ -241,6 +241,7 @@ namespace VideoClipServer
 
 
         private NotifyIconBasicHelper _nicon;
+        private System.Threading.Timer _shutdown_timer; // held here so it is not collected before it fires
 
         void _tf_Tick(object sender, EventArgs e)
         {

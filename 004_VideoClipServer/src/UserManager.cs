@@ -139,7 +139,10 @@ namespace VideoClipServer
             object registry_value = null;
             RegistryKey key = this.GetMainKey().OpenSubKey(REGISTRY_ROOTKEY);
             if (key != null)
+            {
                 registry_value = key.GetValue(name, defaultvalue);
+                key.Close();
+            }
 
             return registry_value;
         }
@@ -215,7 +218,7 @@ namespace VideoClipServer
         //Write all users to the registry (Rewrite all).
         private void WriteAllUsers()
         {
-            //.........Users must exist first.
+            //.........Users must exist first, without any the registry is only cleared.
             if (_user_list.Count > 0)
             {
                 //.........Clear all existing settings first.
@@ -248,6 +251,8 @@ namespace VideoClipServer
                 }
                 key.Close();
             }
+            else
+                this.ClearRegistry();
         }
 
         #endregion //Registry methods.
@@ -403,7 +408,7 @@ namespace VideoClipServer
             {
                 for (int i = 0; i < camera_access.Length; i++)
                 {
-                    ret = (user_info.GetCameraPermission(i) == camera_access[i]);
+                    ret = (!camera_access[i] || user_info.GetCameraPermission(i));
                     if (!ret)
                         break;
                 }
@@ -431,6 +436,7 @@ namespace VideoClipServer
         {
             RegistryKey key = this.GetMainKey().CreateSubKey(REGISTRY_ROOTKEY);
             key.SetValue(REGISTRY_DEFAULTUSER, index.ToString());
+            key.Close();
         }
 
         //Add a user.

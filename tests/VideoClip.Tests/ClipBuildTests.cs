@@ -118,6 +118,7 @@ namespace VideoClip.Tests
             Assert.DoesNotContain(id, _f.Client.GetStatusList());
             Assert.Null(_f.Client.GetBookmark(id));
             Assert.DoesNotContain(id, _f.Engine.GetProgress().Keys);
+            Assert.False(_f.Client.SubmitBuild(new Binary.Serialize().ToArray(new List<string> { id }))); // not a bookmark
         }
 
         [Theory]

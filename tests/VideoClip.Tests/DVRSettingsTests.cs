@@ -136,6 +136,9 @@ namespace VideoClip.Tests
             Assert.DoesNotContain(lines, l => l.TrimStart().StartsWith(";"));
             Assert.Equal(3, Directory.GetFiles(pt).Length); // the temporary copies are gone
 
+            ptz.Index = 7; // no pantype7.ini: the camera section is saved, the speeds are not
+            Assert.False(_dvr.SetCameraPTZParameters(0, ptz));
+
             Assert.True(_dvr.DisableCameraPTZParameters(0));
             Assert.Null(_dvr.GetCameraPTZParameters(0));
         }

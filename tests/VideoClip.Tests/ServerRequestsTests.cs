@@ -86,6 +86,9 @@ namespace VideoClip.Tests
         {
             int index;
             UserInfo found;
+            Assert.True(_client.UserManagementAdd(_User("dave", "pw0", "0000100", false)));
+            Assert.True(_client.UserManagementDelete("dave")); // the last user, with no default one
+            Assert.Empty(_client.UserManagementGetUsers());
             Assert.True(_client.UserManagementAdd(_User("alice", "pw1", "0000100", true)));
             Assert.True(_client.UserManagementAdd(_User("bob", "pw2", "0001000", false)));
             Assert.False(_client.UserManagementAdd(_User("carol", string.Empty, "0001000", false)));
@@ -95,8 +98,11 @@ namespace VideoClip.Tests
                 _client.UserManagemenIsAuthorizedForSettings("alice", "pw2"), _client.UserManagemenIsAuthorizedForSettings("bob", "pw2"),
                 _client.UserManagemenIsAuthorizedForSearch("bob", "pw2") });
 
-            Assert.True(_client.UserManagementUpdate(index, _User("bob", "pw4", "0011000", false)));
+            Assert.True(_client.UserManagementUpdate(index, _User("bob", "pw4", "0011000" + "11", false)));
             Assert.True(_client.UserManagemenIsAuthorizedForPTZ("bob", "pw4"));
+            UserAuthority ptz = new UserAuthority { PTZControl = true };
+            Assert.True(new UserManager().IsAuthorized("bob", "pw4", ptz, new[] { false, true })); // bob also has camera 0
+            Assert.False(new UserManager().IsAuthorized("bob", "pw4", ptz, new[] { false, true, true }));
             string stored = (string)Registry.LocalMachine.OpenSubKey(USERS_KEY).GetValue("1");
             Assert.True(stored.StartsWith("bob,") && !stored.Contains("pw4"));
             Assert.False(_client.UserManagementDelete("alice"));
