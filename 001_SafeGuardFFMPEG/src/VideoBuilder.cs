@@ -81,7 +81,7 @@ namespace SafeGuard.FFMPEG
 
             // The stream build runs on its own; this thread just waits three seconds, checks that
             // the output file exists, and raises progress and completion for the stream's request
-            // id.
+            // id; a missing file is completed once, through the error helper.
             Thread.Sleep(3000);
             bool success = File.Exists(this.VideoOutputFile);
             if (this.BuildProgress != null)
@@ -95,7 +95,7 @@ namespace SafeGuard.FFMPEG
             if (!success)
                 _DoBuildProgressError("Builder failed to create mp4 file. MP4 File not Found");
             Thread.Sleep(3000);
-            if (this.BuildComplete != null)
+            if (success && this.BuildComplete != null)
             {
                 BuildProgressEventArgs e = new BuildProgressEventArgs();
                 e.PercentDone = 100;
@@ -147,6 +147,8 @@ namespace SafeGuard.FFMPEG
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
                     requstid = _request_id;
                     success = _BeginStreamBuild();
+                    if (!success)
+                        _this_instance_busy = false;
                 }
                 else
                 {
@@ -587,6 +589,14 @@ namespace SafeGuard.FFMPEG
             bool success = _auto_reset_error.WaitOne(10000);//Will be released when thread terminates which will be when file closes.
             success = _auto_reset_data_result;
             message = _auto_reset_data_string;
+            try
+            {
+                File.Delete(_ffmpeg_exe_path);
+                System.IO.Directory.Delete(System.IO.Path.GetDirectoryName(_ffmpeg_exe_path));
+            }
+            catch (Exception)
+            {
+            }
             return success;
 
         }

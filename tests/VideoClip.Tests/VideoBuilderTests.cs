@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -10,8 +11,8 @@ using Xunit;
 namespace VideoClip.Tests
 {
     /// <summary>
-    /// VideoBuilder with the machine's ffmpeg: a folder build, a stream build, and the checks that
-    /// refuse a build before ffmpeg is started.
+    /// VideoBuilder with the machine's ffmpeg: a folder build, a stream build, its completion step,
+    /// and the checks that refuse a build before ffmpeg is started.
     /// </summary>
     public class VideoBuilderTests : IDisposable
     {
@@ -74,6 +75,21 @@ namespace VideoClip.Tests
             Assert.Equal(FRAMES, count);
             Assert.Contains("frame=", message);
             Assert.Equal(FRAMES, _CountFrames(_output));
+        }
+
+        [Fact]
+        public void CompatibilityBuild_OutputMissing_CompletesOnceAsFailure()
+        {
+            VideoBuilder builder = _Builder();
+            List<bool> completions = new List<bool>();
+            builder.BuildComplete += (s, e) => { lock (completions) completions.Add(e.Success); };
+
+            string id;
+            Assert.True(builder.CompatibilityBeginBuildForStreamBuild(out id));
+            Thread.Sleep(7000);
+
+            Assert.Equal(new[] { false }, completions);
+            Assert.Equal("Builder failed to create mp4 file. MP4 File not Found", builder.ErrorMessage);
         }
 
         [Fact]
