@@ -270,7 +270,8 @@ namespace VideoClipBuilder
 
 			if (!b_result)
 			{
-				e.ErrorMessage = g.ErrorMessage;
+				// The graphics helper's message is empty when the video stream refused the frame.
+				e.ErrorMessage = string.IsNullOrEmpty(g.ErrorMessage) ? "Failed To Add Frame To Video Builder Stream" : g.ErrorMessage;
 			}
 			else
 			{
@@ -289,6 +290,9 @@ namespace VideoClipBuilder
 					DisplayImageStatus(status);
 				}
 			}
+			// A frame shown in the preview is disposed when the next one replaces it there.
+			if (!this.Bookmark.BuildParameters.ShowInterface || !b_result)
+				image.Dispose();
 
 			Logging.WriteToLog("Frame processed and written to disk : " + b_result.ToString() + ", " + filename);
 
@@ -312,13 +316,18 @@ namespace VideoClipBuilder
 			SafeGuard.Utilities.UI.Graphics.ImageCaptioning caption = new SafeGuard.Utilities.UI.Graphics.ImageCaptioning();
 			caption.CaptionParameters = image_params.Caption;
 			// Overlay draws onto the same bitmap; append returns a new, larger bitmap, which
-			// replaces result.
+			// replaces result, and the frame's own bitmap is disposed.
 			if (image_params.Overlay)
 			{
 				caption.CaptionOverlay(result, captions);
 			}
 			else
+			{
+				Bitmap original = result;
 				result = caption.CaptionAppend(result, captions);
+				if (result != original)
+					original.Dispose();
+			}
 
 			Logging.WriteToLog("Finished captioning bitmap");
 
@@ -335,7 +344,10 @@ namespace VideoClipBuilder
 				return;
 			}
 
+			Image shown = ImageDisplay.Image;
 			ImageDisplay.Image = status.ModifiedBitmap;
+			if (shown != null)
+				shown.Dispose();
 		}
 
 		private delegate void _DisplayImageStatusDelegate(_StatusInfo e);
@@ -570,7 +582,7 @@ namespace VideoClipBuilder
 			{
 				// Only the first character of each path is checked as a drive letter, so relative
 				// or UNC paths skip the space check.
-				result = CheckDriveSpace(TemporaryStoragePath[0]);
+				result = !Path.IsPathRooted(TemporaryStoragePath) || CheckDriveSpace(TemporaryStoragePath[0]);
 
 				if(!result)
 				{
@@ -582,7 +594,7 @@ namespace VideoClipBuilder
 			{
 				if(result)
 				{
-					result = CheckDriveSpace(Bookmark.BuildParameters.OutputPath[0]);
+					result = !Path.IsPathRooted(Bookmark.BuildParameters.OutputPath) || CheckDriveSpace(Bookmark.BuildParameters.OutputPath[0]);
 
 					if(!result)
 					{
