@@ -363,12 +363,11 @@ namespace SafeGuard.Server.Divis
             }
 
             /// <summary>
-            /// Initialize replaces the event, clears the queue and sets Result to Undefined. Only
-            /// signals and data that arrive after this call are seen by the wait.
+            /// Callers call Initialize before sending their request, so a reply that comes before
+            /// this wait is entered is still seen, while what came before the request is dropped.
             /// </summary>
             public bool WaitOne()
             {
-                this.Initialize();
                 bool ok = _signal.WaitOne(this.WaitTimeout, true);
 
                 if (!ok)
@@ -962,6 +961,7 @@ namespace SafeGuard.Server.Divis
             IntPtr uname = Marshal.StringToCoTaskMemAnsi(username);
             IntPtr pwd = Marshal.StringToCoTaskMemAnsi(password);
 
+            this._search_query_args.Initialize();
             bool ok = Convert.ToBoolean(DivisLowLevelAPI.ConnectSearch(site_index, uname, pwd));
 
             if (ok)
@@ -982,7 +982,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetDaysWithImages(int site_index, DateTime date, out bool[] days)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             days = new bool[0];
             
@@ -1034,7 +1034,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] Hours)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             Hours = new bool[0, 0];
 
@@ -1074,7 +1074,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetMinutesWithImages(int site_index, DateTime date, int camera, out bool[] minutes)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             minutes = new bool[0];
 
@@ -1836,6 +1836,7 @@ namespace SafeGuard.Server.Divis
                 else
                 {
                     // If there are not images in queue then request new ones.
+                    this._search_query_args.Initialize();
                     bool ok = Convert.ToBoolean(DivisLowLevelAPI.StartPresetPlayback(site_index, type, skip));
                     this._debug_log.WriteToLog("StartPresetPlayback, result:" + ok.ToString()
                             + " [index:" + site_index.ToString()
@@ -1845,8 +1846,6 @@ namespace SafeGuard.Server.Divis
 
                     if (ok)
                     {
-                        this._search_query_args.Initialize();
-
                         /// modifies the maximum amount of retires
                         if (this.SearchGetNextImageRetries > 0)
                         {
@@ -1923,6 +1922,7 @@ namespace SafeGuard.Server.Divis
 
         public bool GetImageProperties(int channel, out ImageProperties properties)
         {
+            this._image_properties_query_args.Initialize();
             bool success = Convert.ToBoolean(DivisLowLevelAPI.GetImageProperties(channel));
 
             properties = null;

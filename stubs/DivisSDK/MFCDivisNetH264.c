@@ -24,7 +24,9 @@
  *
  * Callbacks never come inside a call: each call queues them and they are delivered
  * CALLBACK_DELAY_MS later, in order, outside the lock, from short-lived threads (pthreads)
- * that a clock thread starts, so that a program can exit without UnInitializeSDK.
+ * that a clock thread starts, so that a program can exit without UnInitializeSDK. For tests,
+ * StandInLateReturns (not of the SDK) makes the search and colour requests return only after
+ * their callbacks, as a recorder's reply may come before the caller is back from the call.
  */
 #include <pthread.h>
 #include <stdio.h>
@@ -102,6 +104,7 @@ typedef struct
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_t worker;
 static int running, delivering;
+static int late_return_ms;
 static event_t *queue_head, *queue_tail;
 static site_t sites[MAX_SITES];
 static channel_t channels[MAX_CHANNELS];
@@ -312,6 +315,14 @@ static void *work(void *arg)
     return NULL;
 }
 
+/* Returns ok late_return_ms later, the lock released, so that the call's callbacks come first. */
+static int returned(int ok)
+{
+    if (late_return_ms > 0)
+        usleep(late_return_ms * 1000);
+    return ok;
+}
+
 /* ---- exports: set-up -------------------------------------------------------------------- */
 
 void InitializeSDK(void)
@@ -330,6 +341,7 @@ void UnInitializeSDK(void)
     pthread_mutex_lock(&lock);
     int was_running = running;
     running = 0;
+    late_return_ms = 0;
     for (int ch = 0; ch < MAX_CHANNELS; ch++)
         channels[ch].state = ST_DISCONNECTED;
     for (int s = 0; s < MAX_SITES; s++)
@@ -345,6 +357,9 @@ void UnInitializeSDK(void)
     if (was_running)
         pthread_join(worker, NULL);
 }
+
+/* Not of the SDK: until UnInitializeSDK the search and colour requests return ms late. */
+void StandInLateReturns(int ms) { late_return_ms = ms; }
 
 void SetGeneralCallback(general_cb_t cb) { general_cb = cb; }
 void SetToolsCallback(tools_cb_t cb) { tools_cb = cb; }
@@ -392,7 +407,7 @@ int ConnectSearch(int site, const char *user, const char *password)
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 void DisconnectSearch(int site)
@@ -418,7 +433,7 @@ int GetDaysWithImages(int site, int year, int month)
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 int GetHoursWithImages(int site, int year, int month, int day)
@@ -437,7 +452,7 @@ int GetHoursWithImages(int site, int year, int month, int day)
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 int GetMinuteswithImages(int site, int year, int month, int day, int hour, int camera)
@@ -454,7 +469,7 @@ int GetMinuteswithImages(int site, int year, int month, int day, int hour, int c
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 static int set_position(int site, int y, int mo, int d, int h, int mi, int s, int camera)
@@ -512,7 +527,7 @@ int StartPresetPlayback(int site, int type, int skip)
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 /* ---- exports: live ---------------------------------------------------------------------- */
@@ -602,7 +617,7 @@ int GetImageProperties(int channel)
         ok = 1;
     }
     pthread_mutex_unlock(&lock);
-    return ok;
+    return returned(ok);
 }
 
 /* Names the cameras the recorder has ("Camera 1" for camera 0); fails for others. */

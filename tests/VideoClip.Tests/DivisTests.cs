@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using SafeGuard.Server.Divis;
 using SafeGuard.Server.Divis.ClientUtilities;
@@ -32,6 +33,10 @@ namespace VideoClip.Tests
         {
             _divis.UnInitialize();
         }
+
+        // The stand-in's own: until UnInitializeSDK its search and colour requests return ms late.
+        [DllImport("libMFCDivisNetH264.so")]
+        private static extern void StandInLateReturns(int ms);
 
         private SearchManager Search(out Frames frames)
         {
@@ -246,6 +251,17 @@ namespace VideoClip.Tests
             // Camera 0 has no hour on the 3rd, so its oldest is the start of the 4th (hours unknown).
             Assert.False(on_or_after(new DateTime(2024, 2, 3, 23, 59, 59), 0));
             Assert.True(on_or_after(new DateTime(2024, 2, 4), 0));
+        }
+
+        [Fact]
+        public void Replies_BeforeTheRequestReturns_AreKept()
+        {
+            StandInLateReturns(100); // each reply comes before its request returns
+            Assert.Equal(State.LoginSuccess, _divis.ConnectSearch(_site, "admin", "pw"));
+            _divis.SetSearchStartingSecond(_site, _yesterday, 0);
+            Api.DivisImageData image;
+            Assert.Equal(State.ImageFrameReceived, _divis.GetNextPresetImage(_site, 3, 0, out image));
+            Assert.Equal(_yesterday, image.ReceiveTime);
         }
         #endregion
     }
