@@ -62,6 +62,10 @@ namespace SafeGuard.Server.Divis
                 set;
             }
 
+            /// <summary>
+            /// Gets or sets whether reverse play has passed the oldest recording; such an event
+            /// carries no image data.
+            /// </summary>
             public bool EndSearchTimeReached
             {
                 get;
@@ -332,19 +336,25 @@ namespace SafeGuard.Server.Divis
             //Stop._t_play from being triggered and raise ImageDataReceived Event
             DivisHighLevelAPI.DivisImageData          imageData       = null;
             DivisHighLevelAPI.ConnectionStateInfo     divisResult     = DivisHighLevelAPI.ConnectionStateInfo.Undefined;
+            bool                                      endOfArchive    = false;
 
             //Check to see if the previous image sent by the Divis API was the last image in the archive
             //if it was, then no new image data can be received b/c there is no more image data
+            // (the first image of a search is always requested).
             if ((this._search_params.Direction == SearchDirection.Reverse) || 
                 (this._search_params.Direction == SearchDirection.SingleReverse))
             {
-                if ((this._last_image_info.IsSet == true)                                  &&
-                    (this._search_params.SelectedMonthImageTable != null)                  &&
-                    (this._search_params.SelectedMonthImageTable.IsOnOrAfterOldestTimeWithRecording(this._last_image_info.LastImageTime,
-                                                                        this._last_image_info.Camera) == true))
+                if ((this._last_image_info.IsSet == false)                                 ||
+                    ((this._search_params.SelectedMonthImageTable != null)                 &&
+                     (this._search_params.SelectedMonthImageTable.IsOnOrAfterOldestTimeWithRecording(this._last_image_info.LastImageTime,
+                                                                        this._last_image_info.Camera) == true)))
                 {
                     divisResult = DivisHighLevelAPI.ConnectionStateInfo.DateData;
 
+                }
+                else
+                {
+                    endOfArchive = true;
                 }
             }
             else
@@ -418,6 +428,18 @@ namespace SafeGuard.Server.Divis
                 // request is retried on the next tick.
                 this._t_play.Enabled = true;
                 this._debug_log.WriteToLog("Image data Error, should retry GetNextPresetImage");
+            }
+            else if(endOfArchive)
+            {
+                // No recording is known before the previous image (or there is no table to tell):
+                // the end of the archive is reported and the timer stays off.
+                if (this.ImageDataReceived != null)
+                {
+                    ImageReceivedEventArgs  eventArgs = new ImageReceivedEventArgs();
+
+                    eventArgs.EndSearchTimeReached       = true;
+                    this.ImageDataReceived(this, eventArgs);
+                }
             }
             else
             {
@@ -514,6 +536,10 @@ namespace SafeGuard.Server.Divis
 
             if (result == true)
             {
+                // The last image delivered belongs to the earlier search, so the reverse end check
+                // waits for this search's first image.
+                this._last_image_info.IsSet = false;
+
                 // For single steps the stop flag is set again before the timer starts, so the
                 // first tick delivers one image and does not re-arm.
                 if ((direction == SearchDirection.SingleForward) ||
@@ -546,8 +572,8 @@ namespace SafeGuard.Server.Divis
 
             bool  success = false;
 
-            // Resuming needs a previously delivered image. Before any image has been received,
-            // this returns false and the timer is not started.
+            // Resuming needs a previously delivered image. Before any image of the search has been
+            // received, this returns false and the timer is not started.
             if(this._last_image_info.IsSet == true)
             {
                 //Reset Stop to false so that the play timer will continue to execute until
@@ -595,8 +621,8 @@ namespace SafeGuard.Server.Divis
         /// <returns><c>true</c> if [was playing]; otherwise, <c>false</c>.</returns>
         public bool WasPlaying()
         {
-            // True once any image has been delivered to a subscriber. It is not cleared by
-            // StopPlay, so it means "has played", not "is playing".
+            // True once an image of the search has been delivered to a subscriber. A new starting
+            // second clears it, StopPlay does not, so it means "has played", not "is playing".
             return this._last_image_info.IsSet;
         }
 

@@ -263,6 +263,29 @@ namespace VideoClip.Tests
             Assert.Equal(State.ImageFrameReceived, _divis.GetNextPresetImage(_site, 3, 0, out image));
             Assert.Equal(_yesterday, image.ReceiveTime);
         }
+
+        [Fact]
+        public void Reverse_FromAStartingSecond_EndsPastTheOldestRecordingOnce()
+        {
+            Frames frames;
+            SearchManager search = Search(out frames);
+            int ends = 0;
+            search.ImageDataReceived += (s, e) => { if (e.EndSearchTimeReached) ends++; };
+            ImageTable table = new ImageTable(_yesterday);
+            bool[] days = new bool[31];
+            days[_yesterday.Day - 1] = true; // the oldest recording: yesterday's start
+            table.Add(days);
+
+            Assert.True(search.Play(_site, _yesterday.AddSeconds(1), 1, Dir.Reverse, table));
+            Thread.Sleep(300);
+            Assert.Equal(1, ends);
+            DateTime[] played = { _yesterday.AddSeconds(1), _yesterday, _yesterday.AddSeconds(-1) };
+            Assert.Equal(played, Take(frames, 0).Where(f => f != null).Select(f => f.ReceiveTime));
+
+            Assert.True(search.Play(_site, _yesterday.AddMinutes(1), 1, Dir.Reverse, table));
+            Assert.Equal(_yesterday.AddMinutes(1), Take(frames, 1)[0]?.ReceiveTime);
+            Stop(search);
+        }
         #endregion
     }
 }
