@@ -443,6 +443,17 @@ namespace SafeGuard.Server.Divis
             }
 
             /// <summary>
+            /// True while a disconnect request waits for DisconnectWaitSeconds to pass.
+            /// </summary>
+            public bool DisconnectRequested()
+            {
+                lock (this)
+                {
+                    return _disconnect;
+                }
+            }
+
+            /// <summary>
             /// Returns true only once per request, and only after DisconnectWaitSeconds have passed
             /// since the last connect. A SetConnected in between cancels the request. The initial
             /// connect time is one day back, so a channel that was never connected can disconnect
@@ -1314,8 +1325,9 @@ namespace SafeGuard.Server.Divis
                     {
                         // Channels whose disconnect has gone through are no longer Connected, so
                         // only channels that were not disconnected on this pass are reconnected,
-                        // using the credentials stored at their last connect.
-                        if (this._channel_disconnects[i].Connected)
+                        // using the credentials stored at their last connect. Channels still waiting
+                        // for their disconnect are left to it, as a reconnect would cancel it.
+                        if (this._channel_disconnects[i].Connected && !this._channel_disconnects[i].DisconnectRequested())
                         {
                             this._ConnectChannel(i, this._channel_disconnects[i].Username, this._channel_disconnects[i].Password);
                         }
@@ -1442,7 +1454,10 @@ namespace SafeGuard.Server.Divis
 
             eventargs.ImageData = (DivisImageData)state;
 
-            this.GeneralEventCallback(this, eventargs);
+            // The last handler may have gone since this call was queued.
+            GeneralCallbackEventDelegate callback = this.GeneralEventCallback;
+            if (callback != null)
+                callback(this, eventargs);
         }
 
         /// <summary>

@@ -286,6 +286,19 @@ namespace VideoClip.Tests
             Assert.Equal(_yesterday.AddMinutes(1), Take(frames, 1)[0]?.ReceiveTime);
             Stop(search);
         }
+
+        [Fact]
+        public void DisconnectAll_RightAfterAConnect_StillDisconnectsIt()
+        {
+            ManualResetEventSlim gone = new ManualResetEventSlim();
+            _divis.ChannelDisconnected += (s, e) => { if (e.Channel == 0) gone.Set(); };
+            _divis.DisconnectWaitSeconds = 1;
+            Thread.Sleep(500); // half-way to the next tick, which ends the channels never connected
+            _divis.SetChannelInformation(0, _site, 1);
+            Assert.Equal(State.LoginSuccess, _divis.ConnectChannel(_site, 0, "admin", "pw"));
+            _divis.DisconnectAll();
+            Assert.True(gone.Wait(3000));
+        }
         #endregion
     }
 }
