@@ -652,8 +652,11 @@ namespace SafeGuard.Server.Divis
                 {
                     gr.Clear(header_colour);
                     gr.DrawImage(bm, new Point(0, header_height));
-                    Brush brush = new SolidBrush(Color.White);
-                    gr.DrawString(date, new Font("Tahoma", 15), brush, new PointF(2, 0));
+                    using (Brush brush = new SolidBrush(Color.White))
+                    using (Font font = new Font("Tahoma", 15))
+                    {
+                        gr.DrawString(date, font, brush, new PointF(2, 0));
+                    }
                 }
                 bm.Dispose();
                 return new_bm;
@@ -771,8 +774,7 @@ namespace SafeGuard.Server.Divis
                 // needed if resizing does happen.
                 if (bm.Size.Width != new_size.Width || bm.Size.Height != new_size.Height)
                 {
-                    Bitmap map = new Bitmap(1, 1);
-                    map = new Bitmap(new_size.Width, new_size.Height);
+                    Bitmap map = new Bitmap(new_size.Width, new_size.Height);
                     using (Graphics gr = Graphics.FromImage(map))
                     {
                         gr.DrawImage(bm, new Rectangle(new Point(0, 0), new_size));
@@ -1979,6 +1981,7 @@ namespace SafeGuard.Server.Divis
                 Marshal.StructureToPtr(colours, lpdata, true);
 
                 success = Convert.ToBoolean(DivisLowLevelAPI.SetImageProperties(channel, lpdata));
+                Marshal.FreeHGlobal(lpdata);
             }
             return success;
         }
