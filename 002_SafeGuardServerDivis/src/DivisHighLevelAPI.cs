@@ -363,12 +363,11 @@ namespace SafeGuard.Server.Divis
             }
 
             /// <summary>
-            /// Initialize replaces the event, clears the queue and sets Result to Undefined. Only
-            /// signals and data that arrive after this call are seen by the wait.
+            /// Callers call Initialize before sending their request, so a reply that comes before
+            /// this wait is entered is still seen, while what came before the request is dropped.
             /// </summary>
             public bool WaitOne()
             {
-                this.Initialize();
                 bool ok = _signal.WaitOne(this.WaitTimeout, true);
 
                 if (!ok)
@@ -440,6 +439,17 @@ namespace SafeGuard.Server.Divis
                 lock (this)
                 {
                     _disconnect = true;
+                }
+            }
+
+            /// <summary>
+            /// True while a disconnect request waits for DisconnectWaitSeconds to pass.
+            /// </summary>
+            public bool DisconnectRequested()
+            {
+                lock (this)
+                {
+                    return _disconnect;
                 }
             }
 
@@ -642,8 +652,11 @@ namespace SafeGuard.Server.Divis
                 {
                     gr.Clear(header_colour);
                     gr.DrawImage(bm, new Point(0, header_height));
-                    Brush brush = new SolidBrush(Color.White);
-                    gr.DrawString(date, new Font("Tahoma", 15), brush, new PointF(2, 0));
+                    using (Brush brush = new SolidBrush(Color.White))
+                    using (Font font = new Font("Tahoma", 15))
+                    {
+                        gr.DrawString(date, font, brush, new PointF(2, 0));
+                    }
                 }
                 bm.Dispose();
                 return new_bm;
@@ -761,8 +774,7 @@ namespace SafeGuard.Server.Divis
                 // needed if resizing does happen.
                 if (bm.Size.Width != new_size.Width || bm.Size.Height != new_size.Height)
                 {
-                    Bitmap map = new Bitmap(1, 1);
-                    map = new Bitmap(new_size.Width, new_size.Height);
+                    Bitmap map = new Bitmap(new_size.Width, new_size.Height);
                     using (Graphics gr = Graphics.FromImage(map))
                     {
                         gr.DrawImage(bm, new Rectangle(new Point(0, 0), new_size));
@@ -962,6 +974,7 @@ namespace SafeGuard.Server.Divis
             IntPtr uname = Marshal.StringToCoTaskMemAnsi(username);
             IntPtr pwd = Marshal.StringToCoTaskMemAnsi(password);
 
+            this._search_query_args.Initialize();
             bool ok = Convert.ToBoolean(DivisLowLevelAPI.ConnectSearch(site_index, uname, pwd));
 
             if (ok)
@@ -982,7 +995,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetDaysWithImages(int site_index, DateTime date, out bool[] days)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             days = new bool[0];
             
@@ -1034,7 +1047,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] Hours)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             Hours = new bool[0, 0];
 
@@ -1074,7 +1087,7 @@ namespace SafeGuard.Server.Divis
         public ConnectionStateInfo GetMinutesWithImages(int site_index, DateTime date, int camera, out bool[] minutes)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
-            this._search_query_args_time.Result = ConnectionStateInfo.Undefined;
+            this._search_query_args_time.Initialize();
 
             minutes = new bool[0];
 
@@ -1314,8 +1327,9 @@ namespace SafeGuard.Server.Divis
                     {
                         // Channels whose disconnect has gone through are no longer Connected, so
                         // only channels that were not disconnected on this pass are reconnected,
-                        // using the credentials stored at their last connect.
-                        if (this._channel_disconnects[i].Connected)
+                        // using the credentials stored at their last connect. Channels still waiting
+                        // for their disconnect are left to it, as a reconnect would cancel it.
+                        if (this._channel_disconnects[i].Connected && !this._channel_disconnects[i].DisconnectRequested())
                         {
                             this._ConnectChannel(i, this._channel_disconnects[i].Username, this._channel_disconnects[i].Password);
                         }
@@ -1442,7 +1456,10 @@ namespace SafeGuard.Server.Divis
 
             eventargs.ImageData = (DivisImageData)state;
 
-            this.GeneralEventCallback(this, eventargs);
+            // The last handler may have gone since this call was queued.
+            GeneralCallbackEventDelegate callback = this.GeneralEventCallback;
+            if (callback != null)
+                callback(this, eventargs);
         }
 
         /// <summary>
@@ -1836,6 +1853,7 @@ namespace SafeGuard.Server.Divis
                 else
                 {
                     // If there are not images in queue then request new ones.
+                    this._search_query_args.Initialize();
                     bool ok = Convert.ToBoolean(DivisLowLevelAPI.StartPresetPlayback(site_index, type, skip));
                     this._debug_log.WriteToLog("StartPresetPlayback, result:" + ok.ToString()
                             + " [index:" + site_index.ToString()
@@ -1845,8 +1863,6 @@ namespace SafeGuard.Server.Divis
 
                     if (ok)
                     {
-                        this._search_query_args.Initialize();
-
                         /// modifies the maximum amount of retires
                         if (this.SearchGetNextImageRetries > 0)
                         {
@@ -1923,6 +1939,7 @@ namespace SafeGuard.Server.Divis
 
         public bool GetImageProperties(int channel, out ImageProperties properties)
         {
+            this._image_properties_query_args.Initialize();
             bool success = Convert.ToBoolean(DivisLowLevelAPI.GetImageProperties(channel));
 
             properties = null;
@@ -1964,6 +1981,7 @@ namespace SafeGuard.Server.Divis
                 Marshal.StructureToPtr(colours, lpdata, true);
 
                 success = Convert.ToBoolean(DivisLowLevelAPI.SetImageProperties(channel, lpdata));
+                Marshal.FreeHGlobal(lpdata);
             }
             return success;
         }

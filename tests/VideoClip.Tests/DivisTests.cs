@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using SafeGuard.Server.Divis;
 using SafeGuard.Server.Divis.ClientUtilities;
@@ -32,6 +33,10 @@ namespace VideoClip.Tests
         {
             _divis.UnInitialize();
         }
+
+        // The stand-in's own: until UnInitializeSDK its search and colour requests return ms late.
+        [DllImport("libMFCDivisNetH264.so")]
+        private static extern void StandInLateReturns(int ms);
 
         private SearchManager Search(out Frames frames)
         {
@@ -246,6 +251,53 @@ namespace VideoClip.Tests
             // Camera 0 has no hour on the 3rd, so its oldest is the start of the 4th (hours unknown).
             Assert.False(on_or_after(new DateTime(2024, 2, 3, 23, 59, 59), 0));
             Assert.True(on_or_after(new DateTime(2024, 2, 4), 0));
+        }
+
+        [Fact]
+        public void Replies_BeforeTheRequestReturns_AreKept()
+        {
+            StandInLateReturns(100); // each reply comes before its request returns
+            Assert.Equal(State.LoginSuccess, _divis.ConnectSearch(_site, "admin", "pw"));
+            _divis.SetSearchStartingSecond(_site, _yesterday, 0);
+            Api.DivisImageData image;
+            Assert.Equal(State.ImageFrameReceived, _divis.GetNextPresetImage(_site, 3, 0, out image));
+            Assert.Equal(_yesterday, image.ReceiveTime);
+        }
+
+        [Fact]
+        public void Reverse_FromAStartingSecond_EndsPastTheOldestRecordingOnce()
+        {
+            Frames frames;
+            SearchManager search = Search(out frames);
+            int ends = 0;
+            search.ImageDataReceived += (s, e) => { if (e.EndSearchTimeReached) ends++; };
+            ImageTable table = new ImageTable(_yesterday);
+            bool[] days = new bool[31];
+            days[_yesterday.Day - 1] = true; // the oldest recording: yesterday's start
+            table.Add(days);
+
+            Assert.True(search.Play(_site, _yesterday.AddSeconds(1), 1, Dir.Reverse, table));
+            Thread.Sleep(300);
+            Assert.Equal(1, ends);
+            DateTime[] played = { _yesterday.AddSeconds(1), _yesterday, _yesterday.AddSeconds(-1) };
+            Assert.Equal(played, Take(frames, 0).Where(f => f != null).Select(f => f.ReceiveTime));
+
+            Assert.True(search.Play(_site, _yesterday.AddMinutes(1), 1, Dir.Reverse, table));
+            Assert.Equal(_yesterday.AddMinutes(1), Take(frames, 1)[0]?.ReceiveTime);
+            Stop(search);
+        }
+
+        [Fact]
+        public void DisconnectAll_RightAfterAConnect_StillDisconnectsIt()
+        {
+            ManualResetEventSlim gone = new ManualResetEventSlim();
+            _divis.ChannelDisconnected += (s, e) => { if (e.Channel == 0) gone.Set(); };
+            _divis.DisconnectWaitSeconds = 1;
+            Thread.Sleep(500); // half-way to the next tick, which ends the channels never connected
+            _divis.SetChannelInformation(0, _site, 1);
+            Assert.Equal(State.LoginSuccess, _divis.ConnectChannel(_site, 0, "admin", "pw"));
+            _divis.DisconnectAll();
+            Assert.True(gone.Wait(3000));
         }
         #endregion
     }
