@@ -7,7 +7,7 @@
 set -eu
 top=$(cd "$(dirname "$0")/.." && pwd)
 work=${1:-$HOME/dvr}
-[ -f "$top/004_VideoClipServer/bin/Debug/net48/VideoClipServer.exe" ] || dotnet build "$top/VideoClip.slnx"
+[ -f "$top/VideoClipServer/bin/Debug/net48/VideoClipServer.exe" ] || dotnet build "$top/VideoClip.slnx"
 mkdir -p "$work"
 cp -rn "$top/stubs/DVR/." "$work/"
 cd "$work"
@@ -16,4 +16,4 @@ export MONO_REGISTRY_PATH="$work/Registry"
 pgrep -x DVRMain >/dev/null || ("$work/DVR SYSTEM/DVRMain" >/dev/null 2>&1 &)
 run=""
 [ -n "${DISPLAY:-}" ] || run="xvfb-run -a"
-exec $run mono "$top/004_VideoClipServer/bin/Debug/net48/VideoClipServer.exe"
+exec $run mono "$top/VideoClipServer/bin/Debug/net48/VideoClipServer.exe"
