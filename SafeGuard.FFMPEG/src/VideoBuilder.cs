@@ -47,7 +47,7 @@ namespace SafeGuard.FFMPEG
         bool _this_instance_busy = false;
         string _request_id = string.Empty;
         //--- Auto Reset/Experimental
-        Process _nprocess01 = null;
+        Process _stream_process = null;
         AutoResetEvent _auto_reset_error;
         BinaryWriter _bw;
         string _ffmpeg_exe_path = string.Empty;
@@ -67,11 +67,11 @@ namespace SafeGuard.FFMPEG
             this.Codec = VideoBuilderCodec.MPEG4; //--Default                
 
         }
-        public bool CompatibilityBeginBuildForStreamBuild(out string requestid)
+        public bool CompatibilityBeginBuildForStreamBuild(out string request_id)
         {
             // The request id handed back is whatever the last BeginStreamBuild created; no new one
             // is made here.
-            requestid = _request_id;
+            request_id = _request_id;
             _t = new Thread(_CompatibilityBeginBuildForStreamBuild);
             _t.Start();
             return true;
@@ -104,9 +104,9 @@ namespace SafeGuard.FFMPEG
                 this.BuildComplete(this, e);
             }
         }
-        public bool BeginBuild(out string requstid)
+        public bool BeginBuild(out string request_id)
         {
-            requstid = string.Empty;
+            request_id = string.Empty;
             this.ErrorMessage = string.Empty;
             this.OutputLog = string.Empty;
             bool success = false;
@@ -121,7 +121,7 @@ namespace SafeGuard.FFMPEG
                     // The request id is the first eight characters of a new GUID, for telling
                     // events from different builds apart.
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
-                    requstid = _request_id;
+                    request_id = _request_id;
                     _t = new Thread(_BeginBuild);
                     _t.Start();
                 }
@@ -132,9 +132,9 @@ namespace SafeGuard.FFMPEG
                 this.ErrorMessage = "Cannot process request, this instance is busy. Create a seperate instance for each request";
             return success;
         }
-        public bool BeginStreamBuild(out string requstid)
+        public bool BeginStreamBuild(out string request_id)
         {
-            requstid = string.Empty;
+            request_id = string.Empty;
             this.ErrorMessage = string.Empty;
             this.OutputLog = string.Empty;
             bool success = false;
@@ -145,7 +145,7 @@ namespace SafeGuard.FFMPEG
                 if (success)
                 {
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
-                    requstid = _request_id;
+                    request_id = _request_id;
                     success = _BeginStreamBuild();
                     if (!success)
                         _this_instance_busy = false;
@@ -303,15 +303,15 @@ namespace SafeGuard.FFMPEG
             {
                 if (framecount > 0)
                 {
-                    Process myprocess = new System.Diagnostics.Process();
+                    Process ffmpeg_process = new System.Diagnostics.Process();
                     // The "%0Nd" pattern tells ffmpeg the frames are numbered with CountDigits
                     // zero-padded digits, e.g. prefix "img", CountDigits 5 gives img%05d.jpg
                     // matching img00001.jpg.
                     string sourcefile = Path.Combine(this.FrameSourcePath, this.FrameFilePrefix + "%0" + this.CountDigits + "d.jpg");
-                    myprocess.StartInfo.FileName = ffmpeg_path;
+                    ffmpeg_process.StartInfo.FileName = ffmpeg_path;
 
                     //---NEW
-                    myprocess.StartInfo.Arguments =
+                    ffmpeg_process.StartInfo.Arguments =
                     " -r " + this.FrameRate.ToString() +
                     " -i \"" + EscapeArgument(sourcefile) + "\"" +
                     " -b " + this.BitRate.ToString() +
@@ -320,13 +320,13 @@ namespace SafeGuard.FFMPEG
                     " -qmax " + this.QualityMaximum.ToString() +
                     " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
 
-                    myprocess.EnableRaisingEvents = false;
-                    myprocess.StartInfo.UseShellExecute = false;
-                    myprocess.StartInfo.CreateNoWindow = true;
-                    myprocess.StartInfo.RedirectStandardOutput = true;
-                    myprocess.StartInfo.RedirectStandardError = true;
-                    myprocess.Start();
-                    StreamReader newoutput = myprocess.StandardError;
+                    ffmpeg_process.EnableRaisingEvents = false;
+                    ffmpeg_process.StartInfo.UseShellExecute = false;
+                    ffmpeg_process.StartInfo.CreateNoWindow = true;
+                    ffmpeg_process.StartInfo.RedirectStandardOutput = true;
+                    ffmpeg_process.StartInfo.RedirectStandardError = true;
+                    ffmpeg_process.Start();
+                    StreamReader newoutput = ffmpeg_process.StandardError;
                     string output_file = System.IO.Path.GetTempFileName();
                     System.IO.StreamWriter newlog = new StreamWriter(output_file);
                     bool done = false;
@@ -373,8 +373,8 @@ namespace SafeGuard.FFMPEG
 
                     newlog.Close();
 
-                    myprocess.WaitForExit();
-                    myprocess.Close();
+                    ffmpeg_process.WaitForExit();
+                    ffmpeg_process.Close();
                     // A build only counts as complete when the last reported frame reached exactly
                     // 100 percent; anything short of that is raised as an error carrying the whole
                     // ffmpeg log.
@@ -499,14 +499,14 @@ namespace SafeGuard.FFMPEG
                 try
                 {
                     _auto_reset_error = new AutoResetEvent(false);
-                    _nprocess01 = new System.Diagnostics.Process();
-                    _nprocess01.StartInfo.FileName = _ffmpeg_exe_path;
+                    _stream_process = new System.Diagnostics.Process();
+                    _stream_process.StartInfo.FileName = _ffmpeg_exe_path;
                     //---NEW
                     if (this.Codec == VideoBuilderCodec.H264)
                     {
                         // For H264 the quality limits are never passed; bit rate and size are
                         // added only when positive.
-                        _nprocess01.StartInfo.Arguments = " -r " + this.FrameRate.ToString() + " -f image2pipe -vcodec mjpeg -i pipe:" + " -an -vcodec libx264" +
+                        _stream_process.StartInfo.Arguments = " -r " + this.FrameRate.ToString() + " -f image2pipe -vcodec mjpeg -i pipe:" + " -an -vcodec libx264" +
                             ((BitRate > 0) ? " -b " + this.BitRate.ToString() : string.Empty) +
                             ((OutputSize.Width > 0) ? " -s " + OutputSize.Width.ToString() + "x" + OutputSize.Height.ToString() : string.Empty) + " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
                     }
@@ -519,24 +519,24 @@ namespace SafeGuard.FFMPEG
                             this.QualityMinimum = 2;
                             this.QualityMaximum = 2;
                         }
-                        _nprocess01.StartInfo.Arguments = " -r " + this.FrameRate.ToString() +
+                        _stream_process.StartInfo.Arguments = " -r " + this.FrameRate.ToString() +
                       " -f image2pipe -vcodec mjpeg" +
                       " -i pipe: -an -vcodec mpeg4" +
                       ((BitRate > 0) ? " -b " + this.BitRate.ToString() : string.Empty) +
                       ((BitRate < 1) ? " -qmin " + this.QualityMinimum.ToString() + " -qmax " + this.QualityMaximum.ToString() : string.Empty) +
                       ((OutputSize.Width > 0) ? " -s " + OutputSize.Width.ToString() + "x" + OutputSize.Height.ToString() : string.Empty) + " \"" + EscapeArgument(this.VideoOutputFile) + "\"";
                     }
-                    this.FFMPEGCommandLine = _nprocess01.StartInfo.Arguments;
-                    _nprocess01.EnableRaisingEvents = false;
-                    _nprocess01.StartInfo.UseShellExecute = false;
-                    _nprocess01.StartInfo.CreateNoWindow = true;
-                    _nprocess01.StartInfo.RedirectStandardInput = true;
-                    _nprocess01.StartInfo.RedirectStandardError = true;
-                    success = _nprocess01.Start();
+                    this.FFMPEGCommandLine = _stream_process.StartInfo.Arguments;
+                    _stream_process.EnableRaisingEvents = false;
+                    _stream_process.StartInfo.UseShellExecute = false;
+                    _stream_process.StartInfo.CreateNoWindow = true;
+                    _stream_process.StartInfo.RedirectStandardInput = true;
+                    _stream_process.StartInfo.RedirectStandardError = true;
+                    success = _stream_process.Start();
                     if (success)
                     {
-                        StreamReader newoutput = _nprocess01.StandardError;
-                        _bw = new BinaryWriter(_nprocess01.StandardInput.BaseStream);
+                        StreamReader newoutput = _stream_process.StandardError;
+                        _bw = new BinaryWriter(_stream_process.StandardInput.BaseStream);
                         // Standard error is drained on a pool thread so ffmpeg cannot block on a
                         // full error pipe while frames are still being written to its input.
                         ThreadPool.QueueUserWorkItem(_StreamBuildReadERROR, newoutput);
@@ -545,9 +545,9 @@ namespace SafeGuard.FFMPEG
                     else
                         this.ErrorMessage = "Failed to start ffmpeg.exe process";
                 }
-                catch (Exception exx)
+                catch (Exception ex)
                 {
-                    this.ErrorMessage = exx.Message;
+                    this.ErrorMessage = ex.Message;
                 }
             }
             else
@@ -583,7 +583,7 @@ namespace SafeGuard.FFMPEG
             // Closing the writer closes ffmpeg's standard input, which ends the pipe and lets
             // ffmpeg finish writing the file.
             _bw.Close();
-            _nprocess01.Close();
+            _stream_process.Close();
             // The wait result is overwritten by the reader thread's verdict; if the ten seconds
             // run out, the result and message may still hold their earlier values.
             bool success = _auto_reset_error.WaitOne(10000);//Will be released when thread terminates which will be when file closes.
