@@ -32,7 +32,6 @@ namespace SafeGuard.FFMPEG
         public int FrameRate { get; set; }
         public string ErrorMessage { get; set; }
         public string OutputLog { get; set; }
-        //---New
         public int BitRate { get; set; }
         public int QualityMinimum { get; set; }
         public int QualityMaximum { get; set; }
@@ -59,7 +58,6 @@ namespace SafeGuard.FFMPEG
             this.FrameFilePrefix = string.Empty;
             this.OutputSize = new Size(320, 240);
             this.FrameRate = 10;
-            //---New Defaults
             this.BitRate = 0;
             this.QualityMaximum = 2;
             this.QualityMinimum = 2;
@@ -201,7 +199,6 @@ namespace SafeGuard.FFMPEG
             else
                 this.ErrorMessage = "No video output filename specified";
 
-            //--- NEW
             if (success)
             {
                 if (this.QualityMinimum < 1 || this.QualityMinimum > 31 || this.QualityMaximum < 1 || this.QualityMaximum > 31)
@@ -262,7 +259,6 @@ namespace SafeGuard.FFMPEG
             else
                 this.ErrorMessage = "Frame source path does not exists";
 
-            //---NEW
             if (success)
             {
                 if (this.CountDigits < 1)
@@ -310,7 +306,6 @@ namespace SafeGuard.FFMPEG
                     string sourcefile = Path.Combine(this.FrameSourcePath, this.FrameFilePrefix + "%0" + this.CountDigits + "d.jpg");
                     ffmpeg_process.StartInfo.FileName = ffmpeg_path;
 
-                    //---NEW
                     ffmpeg_process.StartInfo.Arguments =
                     " -r " + this.FrameRate.ToString() +
                     " -i \"" + EscapeArgument(sourcefile) + "\"" +
@@ -349,7 +344,7 @@ namespace SafeGuard.FFMPEG
                             // matching the prefix pattern still count, so the total can stay below
                             // 100.
                             done_percent = (int)(((double)frame_number / (double)framecount) * 100);
-                            done = true; // We are parsign video data
+                            done = true; // We are parsing video data
                             if (this.BuildProgress != null)
                             {
                                 if (done_percent < 0)
@@ -501,7 +496,6 @@ namespace SafeGuard.FFMPEG
                     _auto_reset_error = new AutoResetEvent(false);
                     _stream_process = new System.Diagnostics.Process();
                     _stream_process.StartInfo.FileName = _ffmpeg_exe_path;
-                    //---NEW
                     if (this.Codec == VideoBuilderCodec.H264)
                     {
                         // For H264 the quality limits are never passed; bit rate and size are
