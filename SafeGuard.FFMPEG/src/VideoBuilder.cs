@@ -460,17 +460,17 @@ namespace SafeGuard.FFMPEG
         private int GetFrameCount(string path)
         {
             int count = 0;
-            string[] dirs = new string[0];
+            string[] files = new string[0];
             try
             {
                 // Any failure listing the folder yields a count of zero, which is reported as no
                 // frames found.
-                dirs = System.IO.Directory.GetFiles(path, "*.jpg");
+                files = System.IO.Directory.GetFiles(path, "*.jpg");
             }
             catch (Exception)
             {
             }
-            count = dirs.Length;
+            count = files.Length;
             return count;
         }
 
@@ -599,10 +599,10 @@ namespace SafeGuard.FFMPEG
         {
             string data = string.Empty;
             int last_framenumber = 0;
-            StreamReader s = (StreamReader)state;
+            StreamReader error_reader = (StreamReader)state;
             do
             {
-                string line = s.ReadLine();
+                string line = error_reader.ReadLine();
                 data += line + Environment.NewLine;
                 int frame_number = 0;
                 if (ParseFrameNumber(line, out frame_number))
@@ -610,7 +610,7 @@ namespace SafeGuard.FFMPEG
                     last_framenumber = frame_number;
                 }
             }
-            while (!s.EndOfStream);
+            while (!error_reader.EndOfStream);
             _auto_reset_data_string = data;
             // Success means ffmpeg's last reported frame equals the number of images written, e.g.
             // 300 images added and a final "frame= 300" line.
