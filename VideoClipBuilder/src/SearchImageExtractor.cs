@@ -263,9 +263,9 @@ namespace VideoClipBuilder
 			else
 			{
 				byte[] bitmap_data = g.BitmapToJpegToBuffer(image, Bookmark.GetImageLayoutParameters().ImageQuality);
-				int out_buffer_size = 0;
+				int frame_count = 0;
 
-				b_result = VideoBuilderForSteamingImages.StreamBuildImagesAdd(bitmap_data, out out_buffer_size);
+				b_result = VideoBuilderForSteamingImages.StreamBuildImagesAdd(bitmap_data, out frame_count);
 			}
 
 			if (!b_result)
@@ -491,8 +491,8 @@ namespace VideoClipBuilder
 				VideoBuilderForSteamingImages.OutputSize = image_params.FrameResolution;
 				this._SetCustomEncoderSettings();
 
-				string return_message = String.Empty;
-				if (VideoBuilderForSteamingImages.BeginStreamBuild(out return_message))
+				string request_id = String.Empty;
+				if (VideoBuilderForSteamingImages.BeginStreamBuild(out request_id))
 				{
 					StartSearch(_search_params.SiteIndex,
 								Bookmark.CameraNumber,
