@@ -85,10 +85,10 @@ namespace VideoClipBuilder
 
 			if(SearchCompleted != null)
 			{
-				SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-				r.Success = false;
-				r.Message = "Search Request Timed Out, If connection was successful, possibly invalid time requested";
-				SearchCompleted(this, r);
+				SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+				completed_args.Success = false;
+				completed_args.Message = "Search Request Timed Out, If connection was successful, possibly invalid time requested";
+				SearchCompleted(this, completed_args);
 			}
 		}
 
@@ -210,23 +210,23 @@ namespace VideoClipBuilder
 						index.DurationInSeconds = 1;
 						index.Save(TemporaryStoragePath);
 
-						SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-						r.Success = true;
-						r.ImageCount = _search_params.ImageCount;
-						r.FrameResolution = _search_params.FrameResolution;
-						r.FrameSize = _search_params.FrameSize;
-						this.SearchCompleted(this, r);
+						SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+						completed_args.Success = true;
+						completed_args.ImageCount = _search_params.ImageCount;
+						completed_args.FrameResolution = _search_params.FrameResolution;
+						completed_args.FrameSize = _search_params.FrameSize;
+						this.SearchCompleted(this, completed_args);
 					}
 					else
 					{
 						if(this.SearchCompleted != null)
 						{
-							SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-							r.Success = false;
+							SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+							completed_args.Success = false;
 							// img_arg is never null here, because result only turns false after
 							// _ProcessImage ran on a dequeued frame.
-							r.Message = img_arg.ErrorMessage;
-							this.SearchCompleted(this, r);
+							completed_args.Message = img_arg.ErrorMessage;
+							this.SearchCompleted(this, completed_args);
 						}
 					}
 				}
@@ -397,10 +397,10 @@ namespace VideoClipBuilder
 
 					if (this.SearchCompleted != null)
 					{
-						SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-						r.Success = false;
-						r.Message = "Connect Failure, " + con_state.ToString();
-						this.SearchCompleted(this, r);
+						SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+						completed_args.Success = false;
+						completed_args.Message = "Connect Failure, " + con_state.ToString();
+						this.SearchCompleted(this, completed_args);
 					}
 				}
 			}
@@ -509,10 +509,10 @@ namespace VideoClipBuilder
 					if (this.SearchCompleted != null)
 					{
 
-						SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-						r.Success = false;
-						r.Message = error_message;
-						this.SearchCompleted(this, r);
+						SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+						completed_args.Success = false;
+						completed_args.Message = error_message;
+						this.SearchCompleted(this, completed_args);
 					}
 				}
 			}
@@ -522,10 +522,10 @@ namespace VideoClipBuilder
 
 				if (this.SearchCompleted != null)
 				{
-					SearchCompletedEventArgs r = new SearchCompletedEventArgs();
-					r.Success = false;
-					r.Message = error_message;
-					this.SearchCompleted(this, r);
+					SearchCompletedEventArgs completed_args = new SearchCompletedEventArgs();
+					completed_args.Success = false;
+					completed_args.Message = error_message;
+					this.SearchCompleted(this, completed_args);
 				}
 			}
 		}
@@ -615,9 +615,9 @@ namespace VideoClipBuilder
 
 			if(Char.IsLetter(drive_letter))
 			{
-				System.IO.DriveInfo d = new System.IO.DriveInfo(Convert.ToString(drive_letter));
+				System.IO.DriveInfo drive = new System.IO.DriveInfo(Convert.ToString(drive_letter));
             
-				if(d.AvailableFreeSpace < MinimumDiskSpace )
+				if(drive.AvailableFreeSpace < MinimumDiskSpace )
 					b_result = false;
 			}
 
