@@ -88,7 +88,7 @@ namespace SafeGuard.Server.Divis
             STATEDEFINE_DATA_LOSS = 1,			// A loss on a channel
             STATEDEFINE_DATA_NODRAW = 2,				// A video is stopped
             STATEDEFINE_DATA_NORESPONSE = 3,			// No reaction on read order from server
-            STATEDEFINE_DATA_DATETABLE = 10,		//The date table received while in the mode of serching
+            STATEDEFINE_DATA_DATETABLE = 10,		//The date table received while in the mode of searching
             STATEDEFINE_DATA_TIMETABLE = 11,		//The table received on minutes while in the mode of searching
             STATEDEFINE_DATA_MINUTETABLE = 12,	// The table received on hours while in the mode of searching
             STATEDEFINE_DATA_SECONDTABLE = 13,	// The table received on seconds while in the mode of searching
@@ -100,7 +100,7 @@ namespace SafeGuard.Server.Divis
             STATEDEFINE_DATA_NOTUSE = 99,		// Unused data
             //============================================================
             STATEDEFINE_INFO_CONNECTED = 110,	// Connect with a server
-            STATEDEFINE_INFO_DISCONNECTED = 111,	// Disconnet with a server
+            STATEDEFINE_INFO_DISCONNECTED = 111,	// Disconnect with a server
             STATEDEFINE_INFO_LOGINFAIL = 112,			// Fail to log in
             STATEDEFINE_INFO_NOAUTHORITY = 113,	// No authority for login
             STATEDEFINE_INFO_LOGINSUCCESS = 114,	// Success to log in
@@ -159,7 +159,7 @@ namespace SafeGuard.Server.Divis
             /// <summary>
             /// Unlike the _DIVIS form, this has no marshalling attributes and no fixed size.
             /// </summary>
-            public bool[,] Hours; // 24 hours * N cameras containing boolean whether images are avaialble at this hour
+            public bool[,] Hours; // 24 hours * N cameras containing boolean whether images are available at this hour
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace SafeGuard.Server.Divis
         public static extern int SetChannelInformation(int nChannel, int nSiteIndex, int nCamera);
 
         /// Socket connection method
-        /// If the user is successfully logined, system serves data based on
+        /// If the user is successfully logged in, system serves data based on
         /// the previous authorized status.
         [DllImport(DLL_LOCATION, CharSet = CharSet.Auto)]
         public static extern int ConnectChannel(int nChannel, IntPtr lpUser, IntPtr lpPassword, int nRsMode);
@@ -377,15 +377,15 @@ namespace SafeGuard.Server.Divis
         public static extern int DisconnectChannel(int nChannel);
 
         /// Requests the color setup information of a monitor
-        /// If succeeds, requested message is deled by CallBack in the type of ColorHeader.
+        /// If succeeds, requested message is delivered by CallBack in the type of ColorHeader.
         [DllImport(DLL_LOCATION, CharSet = CharSet.Auto)]
         public static extern int GetImageProperties(int nChannel);
-        /// Sets the chanel color setup information
+        /// Sets the channel color setup information
         [DllImport(DLL_LOCATION, CharSet = CharSet.Auto)]
         public static extern int SetImageProperties(int nChannel, IntPtr structColourHeader);
         /// Sets the search2 callback function to playback in the mode of searching.
         /// This method is used to call when frame data are received in search2 mode.
-        /// The definition of Search2CallbakcDelegate looks like following.
+        /// The definition of Search2CallbackDelegate looks like following.
         /// typedef void ( *Search2CallbackDelegate)(
         ///		IntPtr pOwner,					// Window handler
         ///		int nSiteIndex,				// index of server - 0~7
