@@ -469,7 +469,7 @@ namespace SafeGuard.Server.Divis
                     {
                         // The app has requested a disconnection
 
-                        // Check each time since "DisconnnectWaitSeconds" might change after the connection time is set.
+                        // Check each time since "DisconnectWaitSeconds" might change after the connection time is set.
                         TimeSpan ts = System.DateTime.Now.Subtract(_connecttime);
 
                         if (ts.TotalSeconds > this.DisconnectWaitSeconds)
@@ -521,7 +521,7 @@ namespace SafeGuard.Server.Divis
         #region General Structures
 
         /// <summary>
-        /// Image data uses during a search operation
+        /// Image data used during a search operation
         /// </summary>
         public class DivisImageData
         {
@@ -579,10 +579,10 @@ namespace SafeGuard.Server.Divis
             }
 
             /// <summary>
-            /// Creates a bitmap based on BitmapData at newSize. Implements a High Quality resize routine.
+            /// Creates a bitmap based on BitmapData at new_size. Implements a High Quality resize routine.
             /// The bitmap will be horizontally flipped
             /// </summary>
-            /// <param name="newSize"></param>
+            /// <param name="new_size"></param>
             /// <returns></returns>
             public Bitmap GetBitmap(Size new_size)
             {
@@ -818,7 +818,7 @@ namespace SafeGuard.Server.Divis
         }
 
         /// <summary>
-        /// Enables disables console logging
+        /// Enables/disables console logging
         /// </summary>
         public bool DebugConsole
         {
@@ -885,7 +885,7 @@ namespace SafeGuard.Server.Divis
             // locks exist before that. GeneralCallback indexes both as soon as it is registered.
             DivisLowLevelAPI.InitializeSDK();
 
-            // Create all neccessary callbacks.
+            // Create all necessary callbacks.
 
             // Delegates need to have a reference  so it does not get garbage collected.
 
@@ -1128,7 +1128,7 @@ namespace SafeGuard.Server.Divis
 
         /// <summary>
         /// Sets the channel that will be used for getting the next image and to 
-        /// whch site the channel belongs.
+        /// which site the channel belongs.
         /// </summary>
         /// <param name="channel"></param>
         /// <param name="site_index"></param>
@@ -1684,7 +1684,7 @@ namespace SafeGuard.Server.Divis
             #endregion
 
 
-            // dwLen is not used for any meaning full data even when documentation
+            // dwLen is not used for any meaningful data even when documentation
             // states it to be used.
 
             #region Frame data received.
@@ -1791,7 +1791,7 @@ namespace SafeGuard.Server.Divis
         }
 
         /// <summary>
-        /// This function is uses in loop (no actual effect) and is not a user call 
+        /// This function is used in loop (no actual effect) and is not a user call 
         /// required since a preset is requested / movetype == 4
         /// </summary>
         /// <returns></returns>
@@ -1863,7 +1863,7 @@ namespace SafeGuard.Server.Divis
 
                     if (ok)
                     {
-                        /// modifies the maximum amount of retires
+                        // modifies the maximum amount of retries
                         if (this.SearchGetNextImageRetries > 0)
                         {
                             // This sets the new maximum, but _retries was already reset above. The
@@ -1991,7 +1991,7 @@ namespace SafeGuard.Server.Divis
         #region Shutdown
 
         /// <summary>
-        /// Callback must be set prior to calling o null callback 
+        /// Callback must be set prior to calling or a null callback 
         /// occurs in the method
         /// </summary>
         /// <param name="siteindex"></param>
