@@ -411,7 +411,7 @@ namespace SafeGuard.Server.Divis
             public bool Connected { get; set; }
             public string Username { get; set; }
             public string Password { get; set; }
-            private DateTime _connecttime;
+            private DateTime _connect_time;
             private bool _disconnect;
 
             public ChannelDisconnectRequests()
@@ -419,7 +419,7 @@ namespace SafeGuard.Server.Divis
                 // This default is replaced on every timer tick by the value set in
                 // DisplayWaitSeconds of the API object.
                 this.DisconnectWaitSeconds = 10;
-                _connecttime = System.DateTime.Now.AddDays(-1);
+                _connect_time = System.DateTime.Now.AddDays(-1);
                 _disconnect = false;
                 this.Connected = false;
             }
@@ -428,7 +428,7 @@ namespace SafeGuard.Server.Divis
             {
                 lock (this)
                 {
-                    _connecttime = System.DateTime.Now;
+                    _connect_time = System.DateTime.Now;
                     _disconnect = false;
                     this.Connected = true;
                 }
@@ -470,7 +470,7 @@ namespace SafeGuard.Server.Divis
                         // The app has requested a disconnection
 
                         // Check each time since "DisconnectWaitSeconds" might change after the connection time is set.
-                        TimeSpan ts = System.DateTime.Now.Subtract(_connecttime);
+                        TimeSpan ts = System.DateTime.Now.Subtract(_connect_time);
 
                         if (ts.TotalSeconds > this.DisconnectWaitSeconds)
                         {
@@ -904,7 +904,7 @@ namespace SafeGuard.Server.Divis
 
             // Set to have 2 second delay
             _DisconnectWaitSeconds = 2;
-            _t_disconnect = new Timer(_DisconnectChannels2);
+            _t_disconnect = new Timer(_DisconnectChannels);
             _t_disconnect.Change(this.DisconnectWaitSeconds * 1000, this.DisconnectWaitSeconds * 1000);
 
             DivisLowLevelAPI.SetGeneralCallback(_general_cb);
@@ -1287,7 +1287,7 @@ namespace SafeGuard.Server.Divis
         /// ConnectChannel and DisconnectAll, so a connect that is waiting for its login result
         /// delays this pass.
         /// </summary>
-        private void _DisconnectChannels2(object state)
+        private void _DisconnectChannels(object state)
         {
 
             lock (this)
