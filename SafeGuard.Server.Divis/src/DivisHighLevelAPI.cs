@@ -586,54 +586,54 @@ namespace SafeGuard.Server.Divis
             /// <returns></returns>
             public Bitmap GetBitmap(Size new_size)
             {
-                Bitmap _bitmap = null;
+                Bitmap bitmap = null;
 
 
                 try
                 {
                     // Create Bitmap
-                    _bitmap = this._GetBitmap();
+                    bitmap = this._GetBitmap();
 
                     // Resize
-                    _bitmap = this._ResizeImage(_bitmap, new_size);
+                    bitmap = this._ResizeImage(bitmap, new_size);
 
                     // Divis returns negative heights for their bitmaps.
                     if (this.Height > 0)
                     {
                         // Rotate180FlipX is the same as a vertical flip, which puts bottom-up rows
                         // the right way up. Images with a negative height are left as copied.
-                        _bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                     }
 
                 }
                 catch (Exception)
                 {
-                    _bitmap = null;
+                    bitmap = null;
                 }
-                return _bitmap;
+                return bitmap;
             }
 
             public Bitmap GetBitmap()
             {
-                Bitmap _bitmap = null;
+                Bitmap bitmap = null;
 
                 try
                 {
                     // Create Bitmap
-                    _bitmap = this._GetBitmap();
+                    bitmap = this._GetBitmap();
 
                     // Divis returns negative heights for their bitmaps.
                     if (this.Height > 0)
                     {
-                        _bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                     }
 
                 }
                 catch (Exception)
                 {
-                    _bitmap = null;
+                    bitmap = null;
                 }
-                return _bitmap;
+                return bitmap;
             }
 
             /// <summary>
@@ -669,16 +669,16 @@ namespace SafeGuard.Server.Divis
                 {
                     // A copy is encoded so that the caller's bitmap is neither locked nor disposed
                     // here. Any failure, including no matching codec, returns an empty array.
-                    using (Bitmap _bm = new Bitmap(bm))
+                    using (Bitmap bm_copy = new Bitmap(bm))
                     {
-                        System.IO.MemoryStream _ms = new System.IO.MemoryStream();
+                        System.IO.MemoryStream ms = new System.IO.MemoryStream();
                         ImageFormat format = ImageFormat.Jpeg;
                         ImageCodecInfo codec = this._GetEncoder(format);
-                        _bm.Save(_ms, codec, this._GetEncodeParams(50, format));
-                        jpeg = new byte[_ms.Length];
-                        jpeg = _ms.ToArray();
-                        _ms.Close();
-                        _ms.Dispose();
+                        bm_copy.Save(ms, codec, this._GetEncodeParams(50, format));
+                        jpeg = new byte[ms.Length];
+                        jpeg = ms.ToArray();
+                        ms.Close();
+                        ms.Dispose();
                     }
                 }
                 catch (Exception)
@@ -693,16 +693,16 @@ namespace SafeGuard.Server.Divis
                 byte[] jpeg = new byte[0];
                 try
                 {
-                    using (Bitmap _bm = new Bitmap(bm))
+                    using (Bitmap bm_copy = new Bitmap(bm))
                     {
-                        System.IO.MemoryStream _ms = new System.IO.MemoryStream();
+                        System.IO.MemoryStream ms = new System.IO.MemoryStream();
                         ImageFormat format = ImageFormat.Jpeg;
                         ImageCodecInfo codec = this._GetEncoder(format);
-                        _bm.Save(_ms, codec, this._GetEncodeParams(quality, format));
-                        jpeg = new byte[_ms.Length];
-                        jpeg = _ms.ToArray();
-                        _ms.Close();
-                        _ms.Dispose();
+                        bm_copy.Save(ms, codec, this._GetEncodeParams(quality, format));
+                        jpeg = new byte[ms.Length];
+                        jpeg = ms.ToArray();
+                        ms.Close();
+                        ms.Dispose();
                     }
                 }
                 catch (Exception)
@@ -2049,22 +2049,22 @@ namespace SafeGuard.Server.Divis
         public bool IsUserAuthorized(int siteindex, AuthorizationRequest request)
         {
             bool ok = false;
-            DivisLowLevelAPI._USERAUTHORITY _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
+            DivisLowLevelAPI._USERAUTHORITY authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
 
             switch (request)
             {
                 case AuthorizationRequest.Settings:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
                     break;
                 case AuthorizationRequest.Search:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SEARCH;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SEARCH;
                     break;
                 case AuthorizationRequest.PTZControl:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_CONTROL;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_CONTROL;
                     break;
             }
 
-            int response = DivisLowLevelAPI.IsUserAuthorized(siteindex, (int)_request);
+            int response = DivisLowLevelAPI.IsUserAuthorized(siteindex, (int)authority);
 
             // Only a response of exactly 1 grants the right. Any other value is treated as
             // refused.
