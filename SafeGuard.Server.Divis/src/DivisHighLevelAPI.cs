@@ -170,9 +170,9 @@ namespace SafeGuard.Server.Divis
                         // 12345 gives 10010. A zero or negative port falls back to 3010.
                         int exp = Convert.ToInt32(Math.Floor(Math.Log10(general_port)));
 
-                        int exp_adj = general_port / Convert.ToInt32(Math.Pow(10.0, exp));
+                        int leading_digit = general_port / Convert.ToInt32(Math.Pow(10.0, exp));
 
-                        this.Port = (exp_adj * Convert.ToInt32(Math.Pow(10.0, exp)) + 10);
+                        this.Port = (leading_digit * Convert.ToInt32(Math.Pow(10.0, exp)) + 10);
 
                     }
                     else
@@ -1015,13 +1015,13 @@ namespace SafeGuard.Server.Divis
                     {
                         // Passing true returns the oldest queued block and discards the rest, so
                         // stale replies to earlier queries cannot be picked up by the next one.
-                        byte[] h = (byte[])this._search_query_args_time.GetResultData(true);
+                        byte[] day_bytes = (byte[])this._search_query_args_time.GetResultData(true);
 
-                        days = new bool[h.Length];
+                        days = new bool[day_bytes.Length];
 
-                        for (int i = 0; i < h.Length; i++)
+                        for (int i = 0; i < day_bytes.Length; i++)
                         {
-                            days[i] = (h[i] == 0 ? false : true);
+                            days[i] = (day_bytes[i] == 0 ? false : true);
                         }
                     }
                 }
@@ -1044,12 +1044,12 @@ namespace SafeGuard.Server.Divis
             return state;
         }
 
-        public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] Hours)
+        public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] hours)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
             this._search_query_args_time.Initialize();
 
-            Hours = new bool[0, 0];
+            hours = new bool[0, 0];
 
             bool ok = Convert.ToBoolean(DivisLowLevelAPI.GetHoursWithImages(site_index, date.Year, date.Month, date.Day));
 
@@ -1065,7 +1065,7 @@ namespace SafeGuard.Server.Divis
 
                     if (state == ConnectionStateInfo.HourData)
                     {
-                        Hours = (bool[,])this._search_query_args_time.GetResultData(true);
+                        hours = (bool[,])this._search_query_args_time.GetResultData(true);
                     }
                 }
             }
@@ -1994,11 +1994,11 @@ namespace SafeGuard.Server.Divis
         /// Callback must be set prior to calling or a null callback 
         /// occurs in the method
         /// </summary>
-        /// <param name="siteindex"></param>
+        /// <param name="site_index"></param>
         /// <param name="command"></param>
-        public bool ShutdownCommand(int siteindex, ShutdownCommands command)
+        public bool ShutdownCommand(int site_index, ShutdownCommands command)
         {
-            return Convert.ToBoolean(DivisLowLevelAPI.ShutDownCommandTest(siteindex, (int)command));
+            return Convert.ToBoolean(DivisLowLevelAPI.ShutDownCommandTest(site_index, (int)command));
         }
 
         #endregion
@@ -2046,7 +2046,7 @@ namespace SafeGuard.Server.Divis
         #endregion
 
         #region Authorization
-        public bool IsUserAuthorized(int siteindex, AuthorizationRequest request)
+        public bool IsUserAuthorized(int site_index, AuthorizationRequest request)
         {
             bool ok = false;
             DivisLowLevelAPI._USERAUTHORITY authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
@@ -2064,7 +2064,7 @@ namespace SafeGuard.Server.Divis
                     break;
             }
 
-            int response = DivisLowLevelAPI.IsUserAuthorized(siteindex, (int)authority);
+            int response = DivisLowLevelAPI.IsUserAuthorized(site_index, (int)authority);
 
             // Only a response of exactly 1 grants the right. Any other value is treated as
             // refused.
