@@ -1516,7 +1516,7 @@ namespace SafeGuard.Server.Divis
                                            ", Saturation:" + colours.Saturation.ToString() +
                                            ", Hue:" + colours.Hue.ToString());
             }
-            if (State == 20)
+            if (State == (int)ConnectionStateInfo.ImageColourInformation)
             {
                 DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS colours = new DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS();
                 colours = (DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS)Marshal.PtrToStructure(lpHeader, typeof(DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS));
@@ -2068,7 +2068,7 @@ namespace SafeGuard.Server.Divis
 
             // Only a response of exactly 1 grants the right. Any other value is treated as
             // refused.
-            ok = (response == 1 ? true : false);
+            ok = (response == (int)DivisLowLevelAPI._RETURNAUTH.RETURNAUTH_SUCCESS ? true : false);
 
             return ok;
         }
