@@ -1136,8 +1136,7 @@ namespace SafeGuard.Server.Divis
         /// <returns></returns>
         public bool SetChannelInformation(int channel, int site_index, int camera)
         {
-            bool success = Convert.ToBoolean(DivisLowLevelAPI.SetChannelInformation(channel, site_index, camera));
-            return success;
+            return Convert.ToBoolean(DivisLowLevelAPI.SetChannelInformation(channel, site_index, camera));
         }
 
         /// <summary>
@@ -1623,7 +1622,7 @@ namespace SafeGuard.Server.Divis
                 // treats each non-zero byte as a day with images.
                 Marshal.Copy(lpHeader, data, 0, (int)dwHeaderLen);
                 this._search_query_args_time.Result = ConnectionStateInfo.DateData;
-                this._search_query_args_time.AddResultData((object)data);
+                this._search_query_args_time.AddResultData(data);
                 this._search_query_args_time.SetSignal();
             }
 
@@ -1652,7 +1651,7 @@ namespace SafeGuard.Server.Divis
                 }
 
                 this._search_query_args_time.Result = ConnectionStateInfo.HourData;
-                this._search_query_args_time.AddResultData((object)hours.Hours);
+                this._search_query_args_time.AddResultData(hours.Hours);
                 this._search_query_args_time.SetSignal();
             }
 
@@ -1677,7 +1676,7 @@ namespace SafeGuard.Server.Divis
                 }
 
                 this._search_query_args_time.Result = ConnectionStateInfo.MinuteData;
-                this._search_query_args_time.AddResultData((object)minutes.Minutes);
+                this._search_query_args_time.AddResultData(minutes.Minutes);
                 this._search_query_args_time.SetSignal();
 
             }
