@@ -170,9 +170,9 @@ namespace SafeGuard.Server.Divis
                         // 12345 gives 10010. A zero or negative port falls back to 3010.
                         int exp = Convert.ToInt32(Math.Floor(Math.Log10(general_port)));
 
-                        int exp_adj = general_port / Convert.ToInt32(Math.Pow(10.0, exp));
+                        int leading_digit = general_port / Convert.ToInt32(Math.Pow(10.0, exp));
 
-                        this.Port = (exp_adj * Convert.ToInt32(Math.Pow(10.0, exp)) + 10);
+                        this.Port = (leading_digit * Convert.ToInt32(Math.Pow(10.0, exp)) + 10);
 
                     }
                     else
@@ -411,7 +411,7 @@ namespace SafeGuard.Server.Divis
             public bool Connected { get; set; }
             public string Username { get; set; }
             public string Password { get; set; }
-            private DateTime _connecttime;
+            private DateTime _connect_time;
             private bool _disconnect;
 
             public ChannelDisconnectRequests()
@@ -419,7 +419,7 @@ namespace SafeGuard.Server.Divis
                 // This default is replaced on every timer tick by the value set in
                 // DisplayWaitSeconds of the API object.
                 this.DisconnectWaitSeconds = 10;
-                _connecttime = System.DateTime.Now.AddDays(-1);
+                _connect_time = System.DateTime.Now.AddDays(-1);
                 _disconnect = false;
                 this.Connected = false;
             }
@@ -428,7 +428,7 @@ namespace SafeGuard.Server.Divis
             {
                 lock (this)
                 {
-                    _connecttime = System.DateTime.Now;
+                    _connect_time = System.DateTime.Now;
                     _disconnect = false;
                     this.Connected = true;
                 }
@@ -469,8 +469,8 @@ namespace SafeGuard.Server.Divis
                     {
                         // The app has requested a disconnection
 
-                        // Check each time since "DisconnnectWaitSeconds" might change after the connection time is set.
-                        TimeSpan ts = System.DateTime.Now.Subtract(_connecttime);
+                        // Check each time since "DisconnectWaitSeconds" might change after the connection time is set.
+                        TimeSpan ts = System.DateTime.Now.Subtract(_connect_time);
 
                         if (ts.TotalSeconds > this.DisconnectWaitSeconds)
                         {
@@ -521,7 +521,7 @@ namespace SafeGuard.Server.Divis
         #region General Structures
 
         /// <summary>
-        /// Image data uses during a search operation
+        /// Image data used during a search operation
         /// </summary>
         public class DivisImageData
         {
@@ -579,61 +579,61 @@ namespace SafeGuard.Server.Divis
             }
 
             /// <summary>
-            /// Creates a bitmap based on BitmapData at newSize. Implements a High Quality resize routine.
+            /// Creates a bitmap based on BitmapData at new_size. Implements a High Quality resize routine.
             /// The bitmap will be horizontally flipped
             /// </summary>
-            /// <param name="newSize"></param>
+            /// <param name="new_size"></param>
             /// <returns></returns>
             public Bitmap GetBitmap(Size new_size)
             {
-                Bitmap _bitmap = null;
+                Bitmap bitmap = null;
 
 
                 try
                 {
                     // Create Bitmap
-                    _bitmap = this._GetBitmap();
+                    bitmap = this._GetBitmap();
 
                     // Resize
-                    _bitmap = this._ResizeImage(_bitmap, new_size);
+                    bitmap = this._ResizeImage(bitmap, new_size);
 
                     // Divis returns negative heights for their bitmaps.
                     if (this.Height > 0)
                     {
                         // Rotate180FlipX is the same as a vertical flip, which puts bottom-up rows
                         // the right way up. Images with a negative height are left as copied.
-                        _bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                     }
 
                 }
                 catch (Exception)
                 {
-                    _bitmap = null;
+                    bitmap = null;
                 }
-                return _bitmap;
+                return bitmap;
             }
 
             public Bitmap GetBitmap()
             {
-                Bitmap _bitmap = null;
+                Bitmap bitmap = null;
 
                 try
                 {
                     // Create Bitmap
-                    _bitmap = this._GetBitmap();
+                    bitmap = this._GetBitmap();
 
                     // Divis returns negative heights for their bitmaps.
                     if (this.Height > 0)
                     {
-                        _bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                     }
 
                 }
                 catch (Exception)
                 {
-                    _bitmap = null;
+                    bitmap = null;
                 }
-                return _bitmap;
+                return bitmap;
             }
 
             /// <summary>
@@ -669,16 +669,16 @@ namespace SafeGuard.Server.Divis
                 {
                     // A copy is encoded so that the caller's bitmap is neither locked nor disposed
                     // here. Any failure, including no matching codec, returns an empty array.
-                    using (Bitmap _bm = new Bitmap(bm))
+                    using (Bitmap bm_copy = new Bitmap(bm))
                     {
-                        System.IO.MemoryStream _ms = new System.IO.MemoryStream();
+                        System.IO.MemoryStream ms = new System.IO.MemoryStream();
                         ImageFormat format = ImageFormat.Jpeg;
                         ImageCodecInfo codec = this._GetEncoder(format);
-                        _bm.Save(_ms, codec, this._GetEncodeParams(50, format));
-                        jpeg = new byte[_ms.Length];
-                        jpeg = _ms.ToArray();
-                        _ms.Close();
-                        _ms.Dispose();
+                        bm_copy.Save(ms, codec, this._GetEncodeParams(50, format));
+                        jpeg = new byte[ms.Length];
+                        jpeg = ms.ToArray();
+                        ms.Close();
+                        ms.Dispose();
                     }
                 }
                 catch (Exception)
@@ -693,16 +693,16 @@ namespace SafeGuard.Server.Divis
                 byte[] jpeg = new byte[0];
                 try
                 {
-                    using (Bitmap _bm = new Bitmap(bm))
+                    using (Bitmap bm_copy = new Bitmap(bm))
                     {
-                        System.IO.MemoryStream _ms = new System.IO.MemoryStream();
+                        System.IO.MemoryStream ms = new System.IO.MemoryStream();
                         ImageFormat format = ImageFormat.Jpeg;
                         ImageCodecInfo codec = this._GetEncoder(format);
-                        _bm.Save(_ms, codec, this._GetEncodeParams(quality, format));
-                        jpeg = new byte[_ms.Length];
-                        jpeg = _ms.ToArray();
-                        _ms.Close();
-                        _ms.Dispose();
+                        bm_copy.Save(ms, codec, this._GetEncodeParams(quality, format));
+                        jpeg = new byte[ms.Length];
+                        jpeg = ms.ToArray();
+                        ms.Close();
+                        ms.Dispose();
                     }
                 }
                 catch (Exception)
@@ -818,7 +818,7 @@ namespace SafeGuard.Server.Divis
         }
 
         /// <summary>
-        /// Enables disables console logging
+        /// Enables/disables console logging
         /// </summary>
         public bool DebugConsole
         {
@@ -885,7 +885,7 @@ namespace SafeGuard.Server.Divis
             // locks exist before that. GeneralCallback indexes both as soon as it is registered.
             DivisLowLevelAPI.InitializeSDK();
 
-            // Create all neccessary callbacks.
+            // Create all necessary callbacks.
 
             // Delegates need to have a reference  so it does not get garbage collected.
 
@@ -904,7 +904,7 @@ namespace SafeGuard.Server.Divis
 
             // Set to have 2 second delay
             _DisconnectWaitSeconds = 2;
-            _t_disconnect = new Timer(_DisconnectChannels2);
+            _t_disconnect = new Timer(_DisconnectChannels);
             _t_disconnect.Change(this.DisconnectWaitSeconds * 1000, this.DisconnectWaitSeconds * 1000);
 
             DivisLowLevelAPI.SetGeneralCallback(_general_cb);
@@ -1015,13 +1015,13 @@ namespace SafeGuard.Server.Divis
                     {
                         // Passing true returns the oldest queued block and discards the rest, so
                         // stale replies to earlier queries cannot be picked up by the next one.
-                        byte[] h = (byte[])this._search_query_args_time.GetResultData(true);
+                        byte[] day_bytes = (byte[])this._search_query_args_time.GetResultData(true);
 
-                        days = new bool[h.Length];
+                        days = new bool[day_bytes.Length];
 
-                        for (int i = 0; i < h.Length; i++)
+                        for (int i = 0; i < day_bytes.Length; i++)
                         {
-                            days[i] = (h[i] == 0 ? false : true);
+                            days[i] = (day_bytes[i] == 0 ? false : true);
                         }
                     }
                 }
@@ -1044,12 +1044,12 @@ namespace SafeGuard.Server.Divis
             return state;
         }
 
-        public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] Hours)
+        public ConnectionStateInfo GetHoursWithImages(int site_index, DateTime date, out bool[,] hours)
         {
             ConnectionStateInfo state = ConnectionStateInfo.Undefined;
             this._search_query_args_time.Initialize();
 
-            Hours = new bool[0, 0];
+            hours = new bool[0, 0];
 
             bool ok = Convert.ToBoolean(DivisLowLevelAPI.GetHoursWithImages(site_index, date.Year, date.Month, date.Day));
 
@@ -1065,7 +1065,7 @@ namespace SafeGuard.Server.Divis
 
                     if (state == ConnectionStateInfo.HourData)
                     {
-                        Hours = (bool[,])this._search_query_args_time.GetResultData(true);
+                        hours = (bool[,])this._search_query_args_time.GetResultData(true);
                     }
                 }
             }
@@ -1128,7 +1128,7 @@ namespace SafeGuard.Server.Divis
 
         /// <summary>
         /// Sets the channel that will be used for getting the next image and to 
-        /// whch site the channel belongs.
+        /// which site the channel belongs.
         /// </summary>
         /// <param name="channel"></param>
         /// <param name="site_index"></param>
@@ -1136,8 +1136,7 @@ namespace SafeGuard.Server.Divis
         /// <returns></returns>
         public bool SetChannelInformation(int channel, int site_index, int camera)
         {
-            bool success = Convert.ToBoolean(DivisLowLevelAPI.SetChannelInformation(channel, site_index, camera));
-            return success;
+            return Convert.ToBoolean(DivisLowLevelAPI.SetChannelInformation(channel, site_index, camera));
         }
 
         /// <summary>
@@ -1287,7 +1286,7 @@ namespace SafeGuard.Server.Divis
         /// ConnectChannel and DisconnectAll, so a connect that is waiting for its login result
         /// delays this pass.
         /// </summary>
-        private void _DisconnectChannels2(object state)
+        private void _DisconnectChannels(object state)
         {
 
             lock (this)
@@ -1516,7 +1515,7 @@ namespace SafeGuard.Server.Divis
                                            ", Saturation:" + colours.Saturation.ToString() +
                                            ", Hue:" + colours.Hue.ToString());
             }
-            if (State == 20)
+            if (State == (int)ConnectionStateInfo.ImageColourInformation)
             {
                 DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS colours = new DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS();
                 colours = (DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS)Marshal.PtrToStructure(lpHeader, typeof(DivisLowLevelAPI._COLOURHEADER_PARAMS_DIVIS));
@@ -1623,7 +1622,7 @@ namespace SafeGuard.Server.Divis
                 // treats each non-zero byte as a day with images.
                 Marshal.Copy(lpHeader, data, 0, (int)dwHeaderLen);
                 this._search_query_args_time.Result = ConnectionStateInfo.DateData;
-                this._search_query_args_time.AddResultData((object)data);
+                this._search_query_args_time.AddResultData(data);
                 this._search_query_args_time.SetSignal();
             }
 
@@ -1652,7 +1651,7 @@ namespace SafeGuard.Server.Divis
                 }
 
                 this._search_query_args_time.Result = ConnectionStateInfo.HourData;
-                this._search_query_args_time.AddResultData((object)hours.Hours);
+                this._search_query_args_time.AddResultData(hours.Hours);
                 this._search_query_args_time.SetSignal();
             }
 
@@ -1677,14 +1676,14 @@ namespace SafeGuard.Server.Divis
                 }
 
                 this._search_query_args_time.Result = ConnectionStateInfo.MinuteData;
-                this._search_query_args_time.AddResultData((object)minutes.Minutes);
+                this._search_query_args_time.AddResultData(minutes.Minutes);
                 this._search_query_args_time.SetSignal();
 
             }
             #endregion
 
 
-            // dwLen is not used for any meaning full data even when documentation
+            // dwLen is not used for any meaningful data even when documentation
             // states it to be used.
 
             #region Frame data received.
@@ -1791,7 +1790,7 @@ namespace SafeGuard.Server.Divis
         }
 
         /// <summary>
-        /// This function is uses in loop (no actual effect) and is not a user call 
+        /// This function is used in loop (no actual effect) and is not a user call 
         /// required since a preset is requested / movetype == 4
         /// </summary>
         /// <returns></returns>
@@ -1863,7 +1862,7 @@ namespace SafeGuard.Server.Divis
 
                     if (ok)
                     {
-                        /// modifies the maximum amount of retires
+                        // modifies the maximum amount of retries
                         if (this.SearchGetNextImageRetries > 0)
                         {
                             // This sets the new maximum, but _retries was already reset above. The
@@ -1991,14 +1990,14 @@ namespace SafeGuard.Server.Divis
         #region Shutdown
 
         /// <summary>
-        /// Callback must be set prior to calling o null callback 
+        /// Callback must be set prior to calling or a null callback 
         /// occurs in the method
         /// </summary>
-        /// <param name="siteindex"></param>
+        /// <param name="site_index"></param>
         /// <param name="command"></param>
-        public bool ShutdownCommand(int siteindex, ShutdownCommands command)
+        public bool ShutdownCommand(int site_index, ShutdownCommands command)
         {
-            return Convert.ToBoolean(DivisLowLevelAPI.ShutDownCommandTest(siteindex, (int)command));
+            return Convert.ToBoolean(DivisLowLevelAPI.ShutDownCommandTest(site_index, (int)command));
         }
 
         #endregion
@@ -2046,29 +2045,29 @@ namespace SafeGuard.Server.Divis
         #endregion
 
         #region Authorization
-        public bool IsUserAuthorized(int siteindex, AuthorizationRequest request)
+        public bool IsUserAuthorized(int site_index, AuthorizationRequest request)
         {
             bool ok = false;
-            DivisLowLevelAPI._USERAUTHORITY _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
+            DivisLowLevelAPI._USERAUTHORITY authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
 
             switch (request)
             {
                 case AuthorizationRequest.Settings:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SETTING;
                     break;
                 case AuthorizationRequest.Search:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SEARCH;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_SEARCH;
                     break;
                 case AuthorizationRequest.PTZControl:
-                    _request = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_CONTROL;
+                    authority = DivisLowLevelAPI._USERAUTHORITY.USERAUTHORITY_CONTROL;
                     break;
             }
 
-            int response = DivisLowLevelAPI.IsUserAuthorized(siteindex, (int)_request);
+            int response = DivisLowLevelAPI.IsUserAuthorized(site_index, (int)authority);
 
             // Only a response of exactly 1 grants the right. Any other value is treated as
             // refused.
-            ok = (response == 1 ? true : false);
+            ok = (response == (int)DivisLowLevelAPI._RETURNAUTH.RETURNAUTH_SUCCESS ? true : false);
 
             return ok;
         }
