@@ -245,38 +245,38 @@ namespace SafeGuard.Server.Divis
         /// <returns>converds the direction to the int form </returns>
         public int ConvertDirectionToDivis()
         {
-            int Direction_Int = 3;
+            int direction_int = 3;
 
             switch(this.Direction)
             {
                 case SearchDirection.Forward:
                 {
-                    Direction_Int = 3;
+                    direction_int = 3;
                     break;
                 }
                 case SearchDirection.Reverse:
                 {
-                    Direction_Int = 2;
+                    direction_int = 2;
                     break;
                 }   
                 case SearchDirection.SingleForward:
                 {
-                    Direction_Int = 3;
+                    direction_int = 3;
                     break;
                 }
                 case SearchDirection.SingleReverse:
                 {
-                    Direction_Int = 2;
+                    direction_int = 2;
                     break;
                 }
                 default:
                 {
-                    //Direction_Int remains default.
+                    //direction_int remains default.
                     break;
                 }              
             }
 
-            return Direction_Int;
+            return direction_int;
         }
 
         #endregion Public methods
