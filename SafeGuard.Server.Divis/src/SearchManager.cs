@@ -242,7 +242,7 @@ namespace SafeGuard.Server.Divis
         /// 
         /// Converts the direction.
         /// </summary>
-        /// <returns>converds the direction to the int form </returns>
+        /// <returns>converts the direction to the int form </returns>
         public int ConvertDirectionToDivis()
         {
             int direction_int = 3;
@@ -333,7 +333,7 @@ namespace SafeGuard.Server.Divis
             // needed.
             this._t_play.Enabled = false;
 
-            //Stop._t_play from being triggered and raise ImageDataReceived Event
+            //Stop _t_play from being triggered and raise ImageDataReceived Event
             DivisHighLevelAPI.DivisImageData          imageData       = null;
             DivisHighLevelAPI.ConnectionStateInfo     divisResult     = DivisHighLevelAPI.ConnectionStateInfo.Undefined;
             bool                                      endOfArchive    = false;
@@ -459,7 +459,7 @@ namespace SafeGuard.Server.Divis
             //Set to indicate timer event to stop
             this._SetStop(true);
 
-	        // Dump the image queue so that when we unpause we don't get images that were there when pause occured
+	        // Dump the image queue so that when we unpause we don't get images that were there when pause occurred
 	        this._divis.ClearImageBackupQueue();
         }
 
@@ -480,7 +480,7 @@ namespace SafeGuard.Server.Divis
         /// <summary>
         /// Gets the value of stop.
         /// </summary>
-        /// <returns>True if a stop has been requsted; otherwise returns, false. </returns>
+        /// <returns>True if a stop has been requested; otherwise returns, false. </returns>
         private bool _GetStop()
         {
             bool temp = false;
@@ -505,7 +505,7 @@ namespace SafeGuard.Server.Divis
         /// <param name="camera">The camera to play.</param>
         /// <param name="direction">The direction in which to play.</param>
         /// <param name="image_table">The image table.</param>
-        /// <returns>True if the parameters play commands passed the api's firsts level of bounds checking; otherwise, returns false. </returns>
+        /// <returns>True if the parameters play commands passed the api's first level of bounds checking; otherwise, returns false. </returns>
         public bool Play(int                    site_index, 
                          DateTime               date, 
                          int                    camera, 
@@ -563,7 +563,7 @@ namespace SafeGuard.Server.Divis
         /// <param name="site_index">Index of the site.</param>
         /// <param name="direction">The direction in which to play.</param>
         /// <param name="image_table">The image table.</param>
-        /// <returns>True if the parameters play commands passed the api's firsts level of bounds checking; otherwise, returns false. </returns>
+        /// <returns>True if the parameters play commands passed the api's first level of bounds checking; otherwise, returns false. </returns>
         public bool Play(int                    site_index, 
                          SearchDirection        direction, 
                          ImageTable             image_table)
@@ -663,8 +663,8 @@ namespace SafeGuard.Server.Divis
         /// <param name="site_index">Index of the site.</param>
         /// <param name="date">The date.</param>
         /// <param name="image_table">The image_table.</param>
-        /// <returns>DivisHighLevelAPI.ConnectionStateInfo.HourData if there was no error getting the minute data;  
-        /// otherwise, a DivisHighLeveAPI.ConnectionStateInfo error is retured.</returns>
+        /// <returns>DivisHighLevelAPI.ConnectionStateInfo.HourData if there was no error getting the hour data;  
+        /// otherwise, a DivisHighLevelAPI.ConnectionStateInfo error is returned.</returns>
         public DivisHighLevelAPI.ConnectionStateInfo GetHours(int    site_index, 
                                                               DateTime date, 
                                                               ref ImageTable image_table)
@@ -753,8 +753,8 @@ namespace SafeGuard.Server.Divis
         /// <param name="site_index">Index of the site.</param>
         /// <param name="date">The date (MM/DD/YYYY).</param>
         /// <param name="hours">The hours.</param>
-        /// <returns>DivisHighLevelAPI.ConnectionStateInfo.HourData if there was no error getting the minute data;  
-        /// otherwise, a DivisHighLeveAPI.ConnectionStateInfo error is retured.</returns>
+        /// <returns>DivisHighLevelAPI.ConnectionStateInfo.HourData if there was no error getting the hour data;  
+        /// otherwise, a DivisHighLevelAPI.ConnectionStateInfo error is returned.</returns>
         public DivisHighLevelAPI.ConnectionStateInfo GetHours(int    site_index, 
                                                               DateTime date, 
                                                               out bool[,] hours)
@@ -784,7 +784,7 @@ namespace SafeGuard.Server.Divis
         /// <param name="date">The date (MM/YYYY).</param>
         /// <param name="days">The days.</param>
         /// <returns>DivisHighLevelAPI.ConnectionStateInfo.DateData if there was no error getting the day data;  
-        /// otherwise, a DivisHighLeveAPI.ConnectionStateInfo error is retured.</returns>
+        /// otherwise, a DivisHighLevelAPI.ConnectionStateInfo error is returned.</returns>
         public DivisHighLevelAPI.ConnectionStateInfo GetDays(int     site_index, 
                                                              DateTime date, 
                                                              out bool[] days)
