@@ -483,14 +483,14 @@ namespace SafeGuard.Server.Divis
         /// <returns>True if a stop has been requested; otherwise returns, false. </returns>
         private bool _GetStop()
         {
-            bool temp = false;
+            bool stop = false;
 
             lock (this._sync_object)
             {
-                temp = this._stop;
+                stop = this._stop;
             }
 
-            return temp;
+            return stop;
         } 
 
         #endregion Stop
