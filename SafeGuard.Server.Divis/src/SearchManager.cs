@@ -738,13 +738,10 @@ namespace SafeGuard.Server.Divis
                                 date.Minute, 
                                 date.Second);
 
-            DivisHighLevelAPI.ConnectionStateInfo   divisResult;
-            divisResult = this._divis.GetMinutesWithImages(site_index, 
-                                                           date, 
-                                                           camera, 
-                                                           out minutes);
-
-            return divisResult;
+            return this._divis.GetMinutesWithImages(site_index, 
+                                                    date, 
+                                                    camera, 
+                                                    out minutes);
         }
 
         /// <summary>
@@ -769,12 +766,9 @@ namespace SafeGuard.Server.Divis
                                 date.Month, 
                                 date.Day);
 
-            DivisHighLevelAPI.ConnectionStateInfo   divisResult;
-            divisResult = this._divis.GetHoursWithImages(site_index,
-                                                         date,
-                                                         out hours);
-
-            return divisResult;
+            return this._divis.GetHoursWithImages(site_index,
+                                                  date,
+                                                  out hours);
         }
 
         /// <summary>
@@ -797,12 +791,9 @@ namespace SafeGuard.Server.Divis
                                 date.Month, 
                                 date.Day);
 
-            DivisHighLevelAPI.ConnectionStateInfo   divisResult;
-            divisResult = this._divis.GetDaysWithImages(site_index,
-                                                        date,
-                                                        out days);
-
-            return divisResult;
+            return this._divis.GetDaysWithImages(site_index,
+                                                 date,
+                                                 out days);
         }
         #endregion Day,Hour,Minute
     }
