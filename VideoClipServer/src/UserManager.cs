@@ -333,8 +333,8 @@ namespace VideoClipServer
 
         public bool Exists(string name, out UserInfo userinfo)
         {
-            int i;
-            return Exists(name, out i, out userinfo);
+            int index;
+            return Exists(name, out index, out userinfo);
         }
 
         public bool Exists(string name, out int index, out UserInfo userinfo)
@@ -366,36 +366,36 @@ namespace VideoClipServer
         public bool IsAuthorized(string name, string pass, UserAuthority access_request, out UserInfo user_info)
         {
             _Message = string.Empty;
-            bool _authorized = false;
+            bool authorized = false;
             _Message = "Invalid Username or Password.";
             if (this.Exists(name, out user_info))
             {
                 if (string.Compare(user_info.Password, pass) == 0)
                 {
-                    _authorized = true;
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Backup, access_request.Backup);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Network, access_request.Network);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.PTZControl, access_request.PTZControl);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Search, access_request.Search);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Settings, access_request.Settings);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.ShutDown, access_request.ShutDown);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.OS, access_request.OS);
+                    authorized = true;
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Backup, access_request.Backup);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Network, access_request.Network);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.PTZControl, access_request.PTZControl);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Search, access_request.Search);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Settings, access_request.Settings);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.ShutDown, access_request.ShutDown);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.OS, access_request.OS);
 
-                    if (!_authorized)
+                    if (!authorized)
                         _Message = "User does not have sufficient priviledges.";
                     else
                         _Message = string.Empty;
                 }
             }
 
-            return _authorized;
+            return authorized;
         }
 
 
         public bool IsAuthorized(string name, string pass, UserAuthority access_request)
         {
-            UserInfo dumy;
-            return this.IsAuthorized(name, pass, access_request, out dumy);
+            UserInfo user_info;
+            return this.IsAuthorized(name, pass, access_request, out user_info);
         }
 
         public bool IsAuthorized(string name, string pass, UserAuthority access_request, bool[] camera_access)
@@ -518,9 +518,9 @@ namespace VideoClipServer
             if (index >= 0 && index < _user_list.Count)
             {
                 int old_index;
-                UserInfo old_dump;
+                UserInfo old_user;
                 bool old_user_name_exist = false;
-                if(Exists(user_info.Name, out old_index, out old_dump))
+                if(Exists(user_info.Name, out old_index, out old_user))
                     if(old_index != index)
                         old_user_name_exist = true;
 
