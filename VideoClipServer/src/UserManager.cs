@@ -270,8 +270,7 @@ namespace VideoClipServer
             bool authorize = false;
             userinfo = new UserInfo();
 
-            ArrayList usrlist = this.GetUsers();
-            foreach (UserInfo user in usrlist)
+            foreach (UserInfo user in this.GetUsers())
             {
                 if (this.IsAuthorized(user.Name, user.Password, access, camera_access))
                 {
