@@ -23,7 +23,7 @@ namespace VideoClipServer
         private const int INFOSTRING_INDEX_PASSWORD = 1;
         private const int INFOSTRING_INDEX_PROFILE = 2;
         private const int INFOSTRING_INDEX_CLIENTAUTODISCONNECT = 3;
-        private const int INFOSTRING_INDEX_UNKNOWN_2 = 4;
+        private const int INFOSTRING_INDEX_NOTIFYLOGIN = 4;
 
         private int _MaximumCameras = 32;
         private UserMainKey _MainKey;
@@ -201,12 +201,12 @@ namespace VideoClipServer
                 string[] infos = info_string.Split(','); //[0] - Username.
                 if (infos.Length >= 4) //[1] - password - [2] - profile - [3] - Autodisconnect.
                 {
-                    new_user.Name = infos[0];
-                    new_user.Password = (string)data_encryption.Decrypt(infos[1]);
-                    new_user.ProfileString = infos[2];
-                    new_user.ClientAutoDisconnect = Convert.ToInt32(infos[3]);
-                    if (infos.Length > 4)
-                        new_user.Unknown_NotifyLogin = Convert.ToInt32(infos[4]);
+                    new_user.Name = infos[INFOSTRING_INDEX_USERNAME];
+                    new_user.Password = (string)data_encryption.Decrypt(infos[INFOSTRING_INDEX_PASSWORD]);
+                    new_user.ProfileString = infos[INFOSTRING_INDEX_PROFILE];
+                    new_user.ClientAutoDisconnect = Convert.ToInt32(infos[INFOSTRING_INDEX_CLIENTAUTODISCONNECT]);
+                    if (infos.Length > INFOSTRING_INDEX_NOTIFYLOGIN)
+                        new_user.Unknown_NotifyLogin = Convert.ToInt32(infos[INFOSTRING_INDEX_NOTIFYLOGIN]);
                     else
                         new_user.Unknown_NotifyLogin = 0;
                 }
