@@ -164,7 +164,7 @@ namespace VideoClipServer
             if ( SubmitBuildReceived != null )
             {
                 Binary.Serialize serialize = new Binary.Serialize();
-                args.BuildParams = (BookmarkDetails)( object )serialize.FromArray( build_params, BUILD_PARAMS_TYPES );
+                args.BuildParams = (BookmarkDetails)serialize.FromArray( build_params, BUILD_PARAMS_TYPES );
                 if ( args.BuildParams != null )
                 {
                     SubmitBuildReceived( this, args );
