@@ -369,15 +369,15 @@ namespace VideoClipServer
         {
             _debug_log.WriteToLog("RPC");
             _debug_log.WriteToLog("Shutdown server request received");
-            bool bSuccess = false;
+            bool success = false;
             if (RequestSystemAction != null)
             {
                 RequestSystemActionEventArgs args = new RequestSystemActionEventArgs();
                 args.Action = SystemActions.ShutdownServer;
                 RequestSystemAction(this, args);
-                bSuccess = args.Success;
+                success = args.Success;
             }
-            return bSuccess;
+            return success;
         }
         
         /// <summary>
