@@ -1409,36 +1409,30 @@ namespace VideoClipServer
 		{
             _debug_log.WriteToLog("RPC");
 			_errormessage = string.Empty;
-            bool result;
 			UserInformation.UserAuthority required_authority = new UserInformation.UserAuthority();
 			required_authority.Settings = true;
             UserManager um = new UserManager();
-            result = um.IsAuthorized( username, password, required_authority );
-            return result;
+            return um.IsAuthorized( username, password, required_authority );
         }
 
         public bool UserManagemenIsAuthorizedForPTZ( string username, string password )
         {
             _debug_log.WriteToLog("RPC");
             _errormessage = string.Empty;
-            bool result;
             UserInformation.UserAuthority required_authority = new UserInformation.UserAuthority();
             required_authority.PTZControl = true;
             UserManager um = new UserManager();
-            result = um.IsAuthorized( username, password, required_authority );
-            return result;
+            return um.IsAuthorized( username, password, required_authority );
         }
 
         public bool UserManagemenIsAuthorizedForSearch( string username, string password )
         {
             _debug_log.WriteToLog("RPC");
             _errormessage = string.Empty;
-            bool result;
             UserInformation.UserAuthority required_authority = new UserInformation.UserAuthority();
             required_authority.Search = true;
             UserManager um = new UserManager();
-            result = um.IsAuthorized( username, password, required_authority );
-            return result;
+            return um.IsAuthorized( username, password, required_authority );
         }
 
 		public List<UserInformation.UserInfo> UserManagementGetUsers()
