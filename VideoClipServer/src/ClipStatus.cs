@@ -32,7 +32,7 @@ namespace VideoClipServer
         public class ClipStatusEventArgs : EventArgs
         {
             /// <summary>
-            /// Contains all progress information carried though the threading mechanism
+            /// Contains all progress information carried through the threading mechanism
             /// </summary>
             public ProgressDetails Progress { get; set; }
         }
@@ -138,7 +138,7 @@ namespace VideoClipServer
             /// </summary>
             public BookmarkDetails BuildParams { get; set; }
             /// <summary>
-            /// The status of wether a build was started
+            /// The status of whether a build was started
             /// </summary>
             public bool Success { get; set; }
         }
@@ -210,13 +210,13 @@ namespace VideoClipServer
             public string ErrorMessage { get; set; }
         }
         /// <summary>
-        /// As simple an event as I can describe, there isnt any real detail worth storing here
+        /// As simple an event as I can describe, there isn't any real detail worth storing here
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         public delegate void RestartDVRMainRequestDelegate( object sender, RestartDVRMainEventArgs e );
         /// <summary>
-        /// A event request for attempting to restart the main application
+        /// An event request for attempting to restart the main application
         /// </summary>
         public event RestartDVRMainRequestDelegate RestartDVRMainRequest;
 
@@ -266,7 +266,7 @@ namespace VideoClipServer
             /// </summary>
             Version,
             /// <summary>
-            /// The current software minor version of DVRView on the sverver
+            /// The current software minor version of DVRView on the server
             /// </summary>
             VersionMinor,
             /// <summary>
@@ -959,7 +959,7 @@ namespace VideoClipServer
         }
 
         /// <summary>
-        /// Called by the client to verify how much fo a file has been transfered from the server
+        /// Called by the client to verify how much of a file has been transferred from the server
         /// </summary>
         /// <param name="fileid"></param>
         /// <returns></returns>
@@ -990,7 +990,7 @@ namespace VideoClipServer
         }
 
         /// <summary>
-        /// Closes off the write stream fo a specific write task
+        /// Closes off the write stream of a specific write task
         /// </summary>
         /// <param name="fileid"></param>
         /// <param name="delete"></param>
