@@ -23,7 +23,7 @@ namespace VideoClipServer
         private const int INFOSTRING_INDEX_PASSWORD = 1;
         private const int INFOSTRING_INDEX_PROFILE = 2;
         private const int INFOSTRING_INDEX_CLIENTAUTODISCONNECT = 3;
-        private const int INFOSTRING_INDEX_UNKNOWN_2 = 4;
+        private const int INFOSTRING_INDEX_NOTIFYLOGIN = 4;
 
         private int _MaximumCameras = 32;
         private UserMainKey _MainKey;
@@ -201,12 +201,12 @@ namespace VideoClipServer
                 string[] infos = info_string.Split(','); //[0] - Username.
                 if (infos.Length >= 4) //[1] - password - [2] - profile - [3] - Autodisconnect.
                 {
-                    new_user.Name = infos[0];
-                    new_user.Password = (string)data_encryption.Decrypt(infos[1]);
-                    new_user.ProfileString = infos[2];
-                    new_user.ClientAutoDisconnect = Convert.ToInt32(infos[3]);
-                    if (infos.Length > 4)
-                        new_user.Unknown_NotifyLogin = Convert.ToInt32(infos[4]);
+                    new_user.Name = infos[INFOSTRING_INDEX_USERNAME];
+                    new_user.Password = (string)data_encryption.Decrypt(infos[INFOSTRING_INDEX_PASSWORD]);
+                    new_user.ProfileString = infos[INFOSTRING_INDEX_PROFILE];
+                    new_user.ClientAutoDisconnect = Convert.ToInt32(infos[INFOSTRING_INDEX_CLIENTAUTODISCONNECT]);
+                    if (infos.Length > INFOSTRING_INDEX_NOTIFYLOGIN)
+                        new_user.Unknown_NotifyLogin = Convert.ToInt32(infos[INFOSTRING_INDEX_NOTIFYLOGIN]);
                     else
                         new_user.Unknown_NotifyLogin = 0;
                 }
@@ -270,8 +270,7 @@ namespace VideoClipServer
             bool authorize = false;
             userinfo = new UserInfo();
 
-            ArrayList usrlist = this.GetUsers();
-            foreach (UserInfo user in usrlist)
+            foreach (UserInfo user in this.GetUsers())
             {
                 if (this.IsAuthorized(user.Name, user.Password, access, camera_access))
                 {
@@ -333,8 +332,8 @@ namespace VideoClipServer
 
         public bool Exists(string name, out UserInfo userinfo)
         {
-            int i;
-            return Exists(name, out i, out userinfo);
+            int index;
+            return Exists(name, out index, out userinfo);
         }
 
         public bool Exists(string name, out int index, out UserInfo userinfo)
@@ -366,36 +365,36 @@ namespace VideoClipServer
         public bool IsAuthorized(string name, string pass, UserAuthority access_request, out UserInfo user_info)
         {
             _Message = string.Empty;
-            bool _authorized = false;
+            bool authorized = false;
             _Message = "Invalid Username or Password.";
             if (this.Exists(name, out user_info))
             {
                 if (string.Compare(user_info.Password, pass) == 0)
                 {
-                    _authorized = true;
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Backup, access_request.Backup);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Network, access_request.Network);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.PTZControl, access_request.PTZControl);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Search, access_request.Search);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.Settings, access_request.Settings);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.ShutDown, access_request.ShutDown);
-                    _authorized = this.CompareAuthorization(_authorized, user_info.Authority.OS, access_request.OS);
+                    authorized = true;
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Backup, access_request.Backup);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Network, access_request.Network);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.PTZControl, access_request.PTZControl);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Search, access_request.Search);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.Settings, access_request.Settings);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.ShutDown, access_request.ShutDown);
+                    authorized = this.CompareAuthorization(authorized, user_info.Authority.OS, access_request.OS);
 
-                    if (!_authorized)
+                    if (!authorized)
                         _Message = "User does not have sufficient priviledges.";
                     else
                         _Message = string.Empty;
                 }
             }
 
-            return _authorized;
+            return authorized;
         }
 
 
         public bool IsAuthorized(string name, string pass, UserAuthority access_request)
         {
-            UserInfo dumy;
-            return this.IsAuthorized(name, pass, access_request, out dumy);
+            UserInfo user_info;
+            return this.IsAuthorized(name, pass, access_request, out user_info);
         }
 
         public bool IsAuthorized(string name, string pass, UserAuthority access_request, bool[] camera_access)
@@ -518,9 +517,9 @@ namespace VideoClipServer
             if (index >= 0 && index < _user_list.Count)
             {
                 int old_index;
-                UserInfo old_dump;
+                UserInfo old_user;
                 bool old_user_name_exist = false;
-                if(Exists(user_info.Name, out old_index, out old_dump))
+                if(Exists(user_info.Name, out old_index, out old_user))
                     if(old_index != index)
                         old_user_name_exist = true;
 
