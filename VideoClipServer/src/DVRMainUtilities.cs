@@ -705,7 +705,7 @@ namespace VideoClipServer
             camera_number++;
             // The stored value is inverted: "1" under the StoreImageOnly keys means hidden, so
             // visible writes "0".
-            string strvisible = (visible == true) ? STATUS_NOT_ENABLED : STATUS_ENABLED;
+            string visible_str = (visible == true) ? STATUS_NOT_ENABLED : STATUS_ENABLED;
             string key = _GetDisplayKeyName(display);
 
             IniConfigSource source;
@@ -715,7 +715,7 @@ namespace VideoClipServer
                 IConfig camera = source.Configs[INI_SECTION_CAMERA_HEAD + camera_number.ToString()];                
                 if (camera != null)
                 {
-                    camera.Set(key, strvisible);
+                    camera.Set(key, visible_str);
                     source.Save();
                 }
             }
@@ -828,27 +828,27 @@ namespace VideoClipServer
                 // used while null.
                 if (use_manual)
                 {
-                    float wrk = 99;
-                    if (float.TryParse(camera.Get(INI_KEY_MANUALFRAMERATE, "99"), out wrk))
+                    float frame_rate = 99;
+                    if (float.TryParse(camera.Get(INI_KEY_MANUALFRAMERATE, "99"), out frame_rate))
                     {
                         // The file stores ten times the frame rate. For example, a stored 150
                         // reads as 15. Any result below 1, including a stored 0, is raised to 1.
                         // An unparsable value gives 99.
-                        if (wrk > 0) // convert to actual value if this really is a set number, convert database to FE value 
+                        if (frame_rate > 0) // convert to actual value if this really is a set number, convert database to FE value 
                         {
-                            wrk /= 10;
+                            frame_rate /= 10;
                         }
 
-                        if (wrk < 1)
+                        if (frame_rate < 1)
                         {
-                            wrk = 1; // although 0 means fullspeed, it is handled on SetCameraFrameRate()
+                            frame_rate = 1; // although 0 means fullspeed, it is handled on SetCameraFrameRate()
                         }
                     }
                     else
                     {
-                        wrk = 99; // fullspeed, a value handled as error
+                        frame_rate = 99; // fullspeed, a value handled as error
                     }
-                    retVal = (int)wrk;
+                    retVal = (int)frame_rate;
                 }
                 else
                 {
@@ -1013,10 +1013,10 @@ namespace VideoClipServer
         {
             if (!String.IsNullOrEmpty(schedule))
             {
-                string[] test = schedule.Split(',');
+                string[] hours = schedule.Split(',');
                 // A schedule is accepted only if it has exactly 24 comma-separated entries, one
                 // per hour. Otherwise nothing is written.
-                if (test.Length == 24)
+                if (hours.Length == 24)
                 {
                     IniConfigSource source;
                     if (OpenAngelCam(out source))
