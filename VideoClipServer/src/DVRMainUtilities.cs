@@ -594,7 +594,7 @@ namespace VideoClipServer
                     retVal.CommPort = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_COMM_PORT, "0")) + 1; // ini vs. divis
                     retVal.Name = cam.Get(INI_KEY_CAMERA_PTZ_TYPENAME, string.Empty);
                     retVal.BaudRate = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_COMM_BAUD, "2400"));
-                    retVal.Parity = GetParityFromDivisString(Convert.ToString(cam.Get(INI_KEY_CAMERA_PTZ_COMM_PARITY, "N")));
+                    retVal.Parity = GetParityFromDivisString(cam.Get(INI_KEY_CAMERA_PTZ_COMM_PARITY, "N"));
                     retVal.DataBit = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_COMM_DATABIT, "8"));
                     retVal.StopBit = Convert.ToInt32(cam.Get(INI_KEY_CAMERA_PTZ_COMM_STOPBIT, "1"));
                 }
