@@ -30,7 +30,7 @@ namespace VideoClipServer
         private const string STORAGE_KEY_LASTBACKUP = "lastbackup";
         private const string STORAGE_KEY_APP_STARTUPS = "appstart";
         private const string BACKUP_DATE_DISPLAY = "MMM dd yyyy, hh:mm:ss";
-        System.Windows.Forms.Timer _tf = new System.Windows.Forms.Timer();
+        System.Windows.Forms.Timer _refresh_timer = new System.Windows.Forms.Timer();
         private string _video_output_path = string.Empty;
         ConfigurationStorage _storage = new ConfigurationStorage();
         ServerEngine _server = new ServerEngine();
@@ -70,11 +70,11 @@ namespace VideoClipServer
             _server.FileDownloadProgress += new ClipStatus.FileProgressDelegate(_server_FileDownloadProgress);
             _server.ServerShutdownRequest += new ServerEngine.ServerShutdownRequestDelegate(_server_ServerShutdownRequest);
 
-            _tf.Tick += new EventHandler(_tf_Tick);
+            _refresh_timer.Tick += new EventHandler(_refresh_timer_Tick);
             // The grids refresh every 500 ms by polling the server. Requests that start and finish
             // between two ticks never get a row.
-            _tf.Interval = 500;
-            _tf.Enabled = true;
+            _refresh_timer.Interval = 500;
+            _refresh_timer.Enabled = true;
 
             FormClosing += new FormClosingEventHandler(Form1_FormClosing);
             Shown += new EventHandler(Form1_Shown);
@@ -243,7 +243,7 @@ namespace VideoClipServer
         private NotifyIconBasicHelper _nicon;
         private System.Threading.Timer _shutdown_timer; // held here so it is not collected before it fires
 
-        void _tf_Tick(object sender, EventArgs e)
+        void _refresh_timer_Tick(object sender, EventArgs e)
         {
             Dictionary<string, ProgressDetails> p = _server.GetProgress();
             foreach (ProgressDetails detail in p.Values)
