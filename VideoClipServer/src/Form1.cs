@@ -36,7 +36,7 @@ namespace VideoClipServer
         ServerEngine _server = new ServerEngine();
         private const int DATAGRID_COL_ID = 0;
         private const int DATAGRID_COL_PROGRESSSUCCESS = 1;
-        private const int DATAGRID_COL_REQUESTCOMEPLETE = 2;
+        private const int DATAGRID_COL_REQUESTCOMPLETE = 2;
         private const int DATAGRID_COL_SEARCHPROGRESS = 3;
         private const int DATAGRID_COL_BUILDPROGRESS = 4;
         private const int DATAGRID_COL_OVERALLPROGRESS = 5;
@@ -315,7 +315,7 @@ namespace VideoClipServer
                         {
                             // Forces the search column to show 100 once a completed build reaches
                             // 100, even if search progress never reported 100 itself.
-                            dataGridView1.Rows[i].Cells[DATAGRID_COL_SEARCHPROGRESS].Value = 100; // catch if search never fiigured out 100.
+                            dataGridView1.Rows[i].Cells[DATAGRID_COL_SEARCHPROGRESS].Value = 100; // catch if search never figured out 100.
                         }
                     }
                     // Mode 99 keeps the OverallPercentageDone the server supplied. Any other mode
@@ -325,7 +325,7 @@ namespace VideoClipServer
                         progress.OverallPercentageDone = opd;
                     }
                     dataGridView1.Rows[i].Cells[DATAGRID_COL_PROGRESSSUCCESS].Value = progress.Success ? "OK" : "ERR";
-                    dataGridView1.Rows[i].Cells[DATAGRID_COL_REQUESTCOMEPLETE].Value = progress.Completed ? "YES" : "NO";
+                    dataGridView1.Rows[i].Cells[DATAGRID_COL_REQUESTCOMPLETE].Value = progress.Completed ? "YES" : "NO";
                     dataGridView1.Rows[i].Cells[DATAGRID_COL_OVERALLPROGRESS].Value = progress.OverallPercentageDone;
                     dataGridView1.Rows[i].Cells[DATAGRID_COL_STATUSMESSAGE].Value = progress.StatusMessage;
                 }
