@@ -188,10 +188,10 @@ namespace VideoClipServer
             col.Width = 70;
             grid.Columns.Add(col);
 
-            DataGridViewProgressColumn pcol = new DataGridViewProgressColumn();
-            pcol.HeaderText = "Download Progress";
-            pcol.Name = DATAGRID_COL_DOWNLOADPROGRESS;
-            grid.Columns.Add(pcol);
+            DataGridViewProgressColumn progress_col = new DataGridViewProgressColumn();
+            progress_col.HeaderText = "Download Progress";
+            progress_col.Name = DATAGRID_COL_DOWNLOADPROGRESS;
+            grid.Columns.Add(progress_col);
 
             col = new DataGridViewTextBoxColumn();
             col.HeaderText = "Filename";
@@ -219,17 +219,17 @@ namespace VideoClipServer
             col.Width = 60;
             grid.Columns.Add(col);
 
-            DataGridViewProgressColumn pcol = new DataGridViewProgressColumn();
-            pcol.HeaderText = "Search Progress";
-            grid.Columns.Add(pcol);
+            DataGridViewProgressColumn progress_col = new DataGridViewProgressColumn();
+            progress_col.HeaderText = "Search Progress";
+            grid.Columns.Add(progress_col);
 
-            pcol = new DataGridViewProgressColumn();
-            pcol.HeaderText = "Build Progress";
-            grid.Columns.Add(pcol);
+            progress_col = new DataGridViewProgressColumn();
+            progress_col.HeaderText = "Build Progress";
+            grid.Columns.Add(progress_col);
 
-            pcol = new DataGridViewProgressColumn();
-            pcol.HeaderText = "Overall Progress";
-            grid.Columns.Add(pcol);
+            progress_col = new DataGridViewProgressColumn();
+            progress_col.HeaderText = "Overall Progress";
+            grid.Columns.Add(progress_col);
 
             col = new DataGridViewTextBoxColumn();
             col.HeaderText = "Status Message";
@@ -245,8 +245,8 @@ namespace VideoClipServer
 
         void _refresh_timer_Tick(object sender, EventArgs e)
         {
-            Dictionary<string, ProgressDetails> p = _server.GetProgress();
-            foreach (ProgressDetails detail in p.Values)
+            Dictionary<string, ProgressDetails> progress = _server.GetProgress();
+            foreach (ProgressDetails detail in progress.Values)
             {
                 _UpdateStatusGrid(detail);
             }
@@ -260,7 +260,7 @@ namespace VideoClipServer
                 // Rows with an empty ID are never removed by this pass.
                 if (!string.IsNullOrEmpty(key))
                 {
-                    if (!p.ContainsKey(key)) { doomed.Add(key); }
+                    if (!progress.ContainsKey(key)) { doomed.Add(key); }
                 }
             }
             foreach (string kill in doomed)
@@ -299,18 +299,18 @@ namespace VideoClipServer
                 {
                     found = true;
 
-                    int opd = 0;
+                    int overall_percent_done = 0;
                     if (progress.Mode == 0)
                     {
                         // Overall progress gives the first half to the search and the second half
                         // to the build. For example, search at 60% gives 30 overall, and build at
                         // 40% gives 50 + 20 = 70 overall. Integer division drops the remainder, so
                         // search at 99% gives 49.
-                        dataGridView1.Rows[i].Cells[DATAGRID_COL_SEARCHPROGRESS].Value = progress.PercentageDone; opd = progress.PercentageDone / 2;
+                        dataGridView1.Rows[i].Cells[DATAGRID_COL_SEARCHPROGRESS].Value = progress.PercentageDone; overall_percent_done = progress.PercentageDone / 2;
                     }
                     if (progress.Mode == 1)
                     {
-                        dataGridView1.Rows[i].Cells[DATAGRID_COL_BUILDPROGRESS].Value = progress.PercentageDone; opd = (50 + (progress.PercentageDone / 2));
+                        dataGridView1.Rows[i].Cells[DATAGRID_COL_BUILDPROGRESS].Value = progress.PercentageDone; overall_percent_done = (50 + (progress.PercentageDone / 2));
                         if ((progress.PercentageDone == 100) && (progress.Completed))
                         {
                             // Forces the search column to show 100 once a completed build reaches
@@ -319,10 +319,10 @@ namespace VideoClipServer
                         }
                     }
                     // Mode 99 keeps the OverallPercentageDone the server supplied. Any other mode
-                    // outside 0 and 1 leaves opd at 0, so overall shows 0.
+                    // outside 0 and 1 leaves overall_percent_done at 0, so overall shows 0.
                     if (progress.Mode != 99)
                     {
-                        progress.OverallPercentageDone = opd;
+                        progress.OverallPercentageDone = overall_percent_done;
                     }
                     dataGridView1.Rows[i].Cells[DATAGRID_COL_PROGRESSSUCCESS].Value = progress.Success ? "OK" : "ERR";
                     dataGridView1.Rows[i].Cells[DATAGRID_COL_REQUESTCOMPLETE].Value = progress.Completed ? "YES" : "NO";
@@ -372,12 +372,12 @@ namespace VideoClipServer
 
         private int _CalcPercentage(long file_size, long progress)
         {
-            int p = (int)(((float)progress / (float)file_size)*100);
-            if (p > 100)
+            int percent = (int)(((float)progress / (float)file_size)*100);
+            if (percent > 100)
             {
-                p = 100;
+                percent = 100;
             }
-            return p;
+            return percent;
         }
 
         #region BUTTONS
@@ -434,27 +434,27 @@ namespace VideoClipServer
         {
             // place current users into storage for backup.
             buttonSettings.Enabled = false;
-            ClipStatus cs = new ClipStatus();
+            ClipStatus clip_status = new ClipStatus();
 
-            List<UserInfo> users = cs.UserManagementGetUsers();
-            DVRMainUtilities du = new DVRMainUtilities();
+            List<UserInfo> users = clip_status.UserManagementGetUsers();
+            DVRMainUtilities dvr_utilities = new DVRMainUtilities();
 
-            string[] names = du.GetCameraNames();
+            string[] names = dvr_utilities.GetCameraNames();
 
-            int max = du.GetMaximumSupportedCameras();
+            int max = dvr_utilities.GetMaximumSupportedCameras();
 
             // The per-camera arrays are sized to the maximum number of supported cameras. Restore
             // walks each stored array by its saved length, not by the current camera count.
-            PTZCameraTypeParameters[] ptzparms = new PTZCameraTypeParameters[max];
+            PTZCameraTypeParameters[] ptz_params = new PTZCameraTypeParameters[max];
             for (int i = 0; i < max; i++)
             {
-                ptzparms[i] = new PTZCameraTypeParameters();
-                ptzparms[i] = du.GetCameraPTZParameters(i);
+                ptz_params[i] = new PTZCameraTypeParameters();
+                ptz_params[i] = dvr_utilities.GetCameraPTZParameters(i);
             }
 
             // The enabled-status array comes from the device as a whole, so its length is whatever
             // the device returns.
-            bool[] camerastatus = du.GetCameraStatus();
+            bool[] camerastatus = dvr_utilities.GetCameraStatus();
             bool[] output_analog = new bool[max];
             bool[] output_network = new bool[max];
             bool[] output_main = new bool[max];
@@ -463,17 +463,17 @@ namespace VideoClipServer
             int[] resolution = new int[max];
             for (int i = 0; i < max; i++)
             {
-                output_analog[i] = du.GetCameraOutputStatus(i, "analog");
-                output_network[i] = du.GetCameraOutputStatus(i, "network");
-                output_main[i] = du.GetCameraOutputStatus(i, "main");
-                video_loss[i] = du.GetVideoLossAlertStatus(i);
-                framerate[i] = du.GetCameraFrameRate(i);
-                resolution[i] = du.GetCameraResolution(i);
+                output_analog[i] = dvr_utilities.GetCameraOutputStatus(i, "analog");
+                output_network[i] = dvr_utilities.GetCameraOutputStatus(i, "network");
+                output_main[i] = dvr_utilities.GetCameraOutputStatus(i, "main");
+                video_loss[i] = dvr_utilities.GetVideoLossAlertStatus(i);
+                framerate[i] = dvr_utilities.GetCameraFrameRate(i);
+                resolution[i] = dvr_utilities.GetCameraResolution(i);
             }
             
             _storage.Set(STORAGE_KEY_BACKUP_CAMERANAMES,names);
             _storage.Set(STORAGE_KEY_BACKUP_USERS, users);
-            _storage.Set(STORAGE_KEY_BACKUP_CAMERAPTZ, ptzparms);
+            _storage.Set(STORAGE_KEY_BACKUP_CAMERAPTZ, ptz_params);
             // The backup time is stored along with the data and is shown in the label at the next
             // start.
             _storage.Set(STORAGE_KEY_LASTBACKUP, DateTime.Now);
@@ -501,10 +501,10 @@ namespace VideoClipServer
             List<UserInfo> users = (List<UserInfo>)_storage.Get(STORAGE_KEY_BACKUP_USERS);
             if (users != null)
             {
-                UserManager um = new UserManager();
+                UserManager user_manager = new UserManager();
 
-                ClipStatus cs = new ClipStatus();
-                List<UserInfo> current_users = cs.UserManagementGetUsers();
+                ClipStatus clip_status = new ClipStatus();
+                List<UserInfo> current_users = clip_status.UserManagementGetUsers();
 
                 int index = 0;
 
@@ -513,13 +513,13 @@ namespace VideoClipServer
                 // there is always a user present during the swap.
                 users[0].DefaultUser = true;
                 UserInfo dummy; // not used.
-                if (um.Exists(users[0].Name, out index, out dummy))
+                if (user_manager.Exists(users[0].Name, out index, out dummy))
                 {
-                    um.Update(index, users[0]);
+                    user_manager.Update(index, users[0]);
                 }
                 else
                 {
-                    um.Add(users[0]);
+                    user_manager.Add(users[0]);
                 }
                 foreach (UserInfo user in current_users)
                 {
@@ -527,15 +527,15 @@ namespace VideoClipServer
                     // only in case from the default user is kept.
                     if (user.Name.ToLower() != users[0].Name.ToLower())
                     {
-                        um.Delete(user.Name);
+                        user_manager.Delete(user.Name);
                     }
                 }
                 // skip index 0
                 for (int i = 1; i < users.Count; i++)
                 {
-                    um.Add(users[i]);
+                    user_manager.Add(users[i]);
                 }
-                DVRMainUtilities du = new DVRMainUtilities();
+                DVRMainUtilities dvr_utilities = new DVRMainUtilities();
 
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERANAMES))
                 {
@@ -543,27 +543,27 @@ namespace VideoClipServer
                     names = (string[])_storage.Get(STORAGE_KEY_BACKUP_CAMERANAMES);
                     for (int i = 0; i < names.Length; i++)
                     {
-                        du.SetCameraName(i, names[i]);
+                        dvr_utilities.SetCameraName(i, names[i]);
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAPTZ))
                 {
-                    PTZCameraTypeParameters[] ptzset = new PTZCameraTypeParameters[] { };
-                    ptzset = (PTZCameraTypeParameters[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAPTZ);
-                    for (int i = 0; i < ptzset.Length; i++)
+                    PTZCameraTypeParameters[] ptz_params = new PTZCameraTypeParameters[] { };
+                    ptz_params = (PTZCameraTypeParameters[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAPTZ);
+                    for (int i = 0; i < ptz_params.Length; i++)
                     {
                         // Slots that were saved as null are skipped, so those cameras keep their
                         // current PTZ settings.
-                        if (ptzset[i] != null)
+                        if (ptz_params[i] != null)
                         {
-                        du.SetCameraPTZParameters(i, ptzset[i]); 
+                        dvr_utilities.SetCameraPTZParameters(i, ptz_params[i]); 
                         }
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAENABLEDSTATUS))
                 {
                     bool[] status = (bool[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAENABLEDSTATUS);
-                    du.SetCameraStatus(status);
+                    dvr_utilities.SetCameraStatus(status);
 
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAOUTPUT_ANALOG))
@@ -571,7 +571,7 @@ namespace VideoClipServer
                     bool[] output_analog = (bool[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAOUTPUT_ANALOG);
                     for (int i = 0; i < output_analog.Length; i++)
                     {
-                        du.SetCameraOutputStatus(i, output_analog[i],"analog");
+                        dvr_utilities.SetCameraOutputStatus(i, output_analog[i],"analog");
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAOUTPUT_NETWORK))
@@ -579,7 +579,7 @@ namespace VideoClipServer
                     bool[] output_network = (bool[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAOUTPUT_NETWORK);
                     for (int i = 0; i < output_network.Length; i++)
                     {
-                        du.SetCameraOutputStatus(i, output_network[i], "network");
+                        dvr_utilities.SetCameraOutputStatus(i, output_network[i], "network");
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAOUTPUT_MAIN))
@@ -587,7 +587,7 @@ namespace VideoClipServer
                     bool[] output_main = (bool[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAOUTPUT_MAIN);
                     for (int i = 0; i < output_main.Length; i++)
                     {
-                        du.SetCameraOutputStatus(i, output_main[i], "main");
+                        dvr_utilities.SetCameraOutputStatus(i, output_main[i], "main");
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAVIDEOLOSS))
@@ -595,7 +595,7 @@ namespace VideoClipServer
                     bool[] video_loss = (bool[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAVIDEOLOSS);
                     for (int i = 0; i < video_loss.Length; i++)
                     {
-                        du.SetVideoLossAlertStatus(i, video_loss[i]);
+                        dvr_utilities.SetVideoLossAlertStatus(i, video_loss[i]);
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERAFRAMERATE))
@@ -603,7 +603,7 @@ namespace VideoClipServer
                     int[] framerate = (int[])_storage.Get(STORAGE_KEY_BACKUP_CAMERAFRAMERATE);
                     for (int i = 0; i < framerate.Length; i++)
                     {
-                        du.SetCameraFrameRate(i, framerate[i]);
+                        dvr_utilities.SetCameraFrameRate(i, framerate[i]);
                     }
                 }
                 if (_storage.Exists(STORAGE_KEY_BACKUP_CAMERARESOLUTION))
@@ -611,17 +611,17 @@ namespace VideoClipServer
                     int[] resolution = (int[])_storage.Get(STORAGE_KEY_BACKUP_CAMERARESOLUTION);
                     for (int i = 0; i < resolution.Length; i++)
                     {
-                        du.SetCameraResolution(i, resolution[i]);
+                        dvr_utilities.SetCameraResolution(i, resolution[i]);
                     }
                 }
                 // The same schedule string is applied to every camera up to the current maximum,
                 // whatever was backed up.
-                string sch = "3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3";
+                string schedule = "3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3,3";
 
-                int max = du.GetMaximumSupportedCameras();
+                int max = dvr_utilities.GetMaximumSupportedCameras();
                 for (int i = 0; i < max; i++)
                 {
-                    du.SetRecordingSchedule(i,sch);
+                    dvr_utilities.SetRecordingSchedule(i,schedule);
                 }
 
                 // The confirmation is shown only when users were restored. Camera sections whose
