@@ -16,18 +16,18 @@ namespace VideoClipServer
             {
                 // Opens the library read-only; the using block disposes the shell handle even if
                 // reading the save folder throws.
-                using (ShellLibrary dItemLibrary = ShellLibrary.Load("Documents", true))
+                using (ShellLibrary documentsLibrary = ShellLibrary.Load("Documents", true))
                 {
                     // An empty library has no folders to save into, so the default save folder is
                     // only read when the library holds at least one.
-                    if (dItemLibrary.Count > 0)
+                    if (documentsLibrary.Count > 0)
                     {
-                        myDocumentsFolder = dItemLibrary.DefaultSaveFolder;
+                        myDocumentsFolder = documentsLibrary.DefaultSaveFolder;
                     }
                 }
             }
 
-            // Process failue case and/or Non-Windows 7 case using Environment.Personal (of Environment.SpecialFolder) which
+            // Process failure case and/or Non-Windows 7 case using Environment.Personal (of Environment.SpecialFolder) which
             // is equivalent to "Documents" or library name of Windows 7
             if (string.IsNullOrEmpty(myDocumentsFolder))
             {
