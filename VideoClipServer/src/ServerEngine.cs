@@ -320,51 +320,51 @@ namespace VideoClipServer
         #region System actions
         private void _clip_status_RequestSystemAction(object sender, ClipStatus.RequestSystemActionEventArgs e)
         {
-            DVRMainUtilities du = new DVRMainUtilities();
+            DVRMainUtilities dvr_utilities = new DVRMainUtilities();
             string key = e.Action.ToString();
-            int max = du.GetMaximumSupportedCameras();
+            int max = dvr_utilities.GetMaximumSupportedCameras();
             e.Success = true;
 
             switch (e.Action)
             {
                 case ClipStatus.SystemActions.ChangeCameraName:
-                    e.Success = du.SetCameraName((int)e.InData["camera"], (string)e.InData["name"]);
+                    e.Success = dvr_utilities.SetCameraName((int)e.InData["camera"], (string)e.InData["name"]);
                     break;
                 case ClipStatus.SystemActions.GetCameraEnabledStatus:
-                    e.OutData[key] = du.GetCameraStatus();
+                    e.OutData[key] = dvr_utilities.GetCameraStatus();
                     break;
                 case ClipStatus.SystemActions.SetCameraEnabledStatus:
-                    du.SetCameraStatus((bool[])e.InData[key]);
+                    dvr_utilities.SetCameraStatus((bool[])e.InData[key]);
                     break;
                 case ClipStatus.SystemActions.GetMaximumSupportedCameras:
                     e.OutData[key] = max;
                     break;
                 case ClipStatus.SystemActions.GetCameraNames:
-                    e.OutData[key] = du.GetCameraNames();
+                    e.OutData[key] = dvr_utilities.GetCameraNames();
                     break;
                 case ClipStatus.SystemActions.GetPTZTypes:
-                    e.OutData[key] = du.GetSupportedPTZTypes();
+                    e.OutData[key] = dvr_utilities.GetSupportedPTZTypes();
                     break;
                 case ClipStatus.SystemActions.GetPTZTypeDetail:
-                    e.OutData[key] = du.GetPTZTypeInformation((int)e.InData[key]);
+                    e.OutData[key] = dvr_utilities.GetPTZTypeInformation((int)e.InData[key]);
                     e.Success = (e.OutData[key] != null);
                     break;
                 case ClipStatus.SystemActions.SetCameraPTZInformation:
-                    e.Success = du.SetCameraPTZParameters((int)e.InData["camera"], (PTZCameraTypeParameters)e.InData[key]);
+                    e.Success = dvr_utilities.SetCameraPTZParameters((int)e.InData["camera"], (PTZCameraTypeParameters)e.InData[key]);
                     break;
                 case ClipStatus.SystemActions.GetCameraPTZInformation:
-                    e.OutData[key] = du.GetCameraPTZParameters((int)e.InData["camera"]);
+                    e.OutData[key] = dvr_utilities.GetCameraPTZParameters((int)e.InData["camera"]);
                     e.Success = (e.OutData[key] != null);
                     break;
                 case ClipStatus.SystemActions.GetVNCPort:
-                    e.OutData[key] = du.GetVNCPort();
+                    e.OutData[key] = dvr_utilities.GetVNCPort();
                     break;
                 case ClipStatus.SystemActions.GetCameraOutputStatus:
                 {
                     bool[] visible = new bool[max];
                     for (int i = 0; i < max; i++)
                     {
-                        visible[i] = du.GetCameraOutputStatus(i, (string)e.InData[key]);
+                        visible[i] = dvr_utilities.GetCameraOutputStatus(i, (string)e.InData[key]);
                     }
                     e.OutData[key] = visible;
                     break;
@@ -374,7 +374,7 @@ namespace VideoClipServer
                     bool[] visible = (bool[])e.InData[key];
                     for (int i = 0; i < visible.Length && i < max; i++)
                     {
-                        du.SetCameraOutputStatus(i, visible[i], (string)e.InData["display"]);
+                        dvr_utilities.SetCameraOutputStatus(i, visible[i], (string)e.InData["display"]);
                     }
                     break;
                 }
@@ -383,7 +383,7 @@ namespace VideoClipServer
                     bool[] enabled = new bool[max];
                     for (int i = 0; i < max; i++)
                     {
-                        enabled[i] = du.GetVideoLossAlertStatus(i);
+                        enabled[i] = dvr_utilities.GetVideoLossAlertStatus(i);
                     }
                     e.OutData[key] = enabled;
                     break;
@@ -393,7 +393,7 @@ namespace VideoClipServer
                     bool[] enabled = (bool[])e.InData[key];
                     for (int i = 0; i < enabled.Length && i < max; i++)
                     {
-                        du.SetVideoLossAlertStatus(i, enabled[i]);
+                        dvr_utilities.SetVideoLossAlertStatus(i, enabled[i]);
                     }
                     break;
                 }
@@ -402,7 +402,7 @@ namespace VideoClipServer
                     int[] rate = new int[max];
                     for (int i = 0; i < max; i++)
                     {
-                        rate[i] = du.GetCameraFrameRate(i);
+                        rate[i] = dvr_utilities.GetCameraFrameRate(i);
                     }
                     e.OutData[key] = rate;
                     break;
@@ -412,7 +412,7 @@ namespace VideoClipServer
                     int[] rate = (int[])e.InData[key];
                     for (int i = 0; i < rate.Length && i < max; i++)
                     {
-                        du.SetCameraFrameRate(i, rate[i]);
+                        dvr_utilities.SetCameraFrameRate(i, rate[i]);
                     }
                     break;
                 }
@@ -421,7 +421,7 @@ namespace VideoClipServer
                     int[] resolution = new int[max];
                     for (int i = 0; i < max; i++)
                     {
-                        resolution[i] = du.GetCameraResolution(i);
+                        resolution[i] = dvr_utilities.GetCameraResolution(i);
                     }
                     e.OutData[key] = resolution;
                     break;
@@ -431,17 +431,17 @@ namespace VideoClipServer
                     int[] resolution = (int[])e.InData[key];
                     for (int i = 0; i < resolution.Length && i < max; i++)
                     {
-                        du.SetCameraResolution(i, resolution[i]);
+                        dvr_utilities.SetCameraResolution(i, resolution[i]);
                     }
                     break;
                 }
                 case ClipStatus.SystemActions.GetTime:
-                    e.OutData[key] = du.GetSystemTime();
+                    e.OutData[key] = dvr_utilities.GetSystemTime();
                     break;
                 case ClipStatus.SystemActions.SetTime:
                     try
                     {
-                        du.SetSystemTime((DateTime)e.InData[key]);
+                        dvr_utilities.SetSystemTime((DateTime)e.InData[key]);
                     }
                     catch (Exception ex)
                     {
@@ -480,14 +480,14 @@ namespace VideoClipServer
                 case ClipStatus.SystemActions.GetRecordingExistStatus:
                 {
                     bool[] recorded;
-                    e.Success = _GetCamerasWithRecording(du, (int)e.InData[key], out recorded) && Array.IndexOf(recorded, true) > -1;
+                    e.Success = _GetCamerasWithRecording(dvr_utilities, (int)e.InData[key], out recorded) && Array.IndexOf(recorded, true) > -1;
                     break;
                 }
                 case ClipStatus.SystemActions.GetCameraStatusVideoLoss:
                 {
                     bool[] recorded;
-                    e.Success = _GetCamerasWithRecording(du, (int)e.InData[key], out recorded);
-                    bool[] enabled = du.GetCameraStatus();
+                    e.Success = _GetCamerasWithRecording(dvr_utilities, (int)e.InData[key], out recorded);
+                    bool[] enabled = dvr_utilities.GetCameraStatus();
                     List<int> lost = new List<int>();
                     for (int i = 0; i < enabled.Length && i < max; i++)
                     {
@@ -555,7 +555,7 @@ namespace VideoClipServer
         /// that has images in an hour from hour_offset hours ago up to now. False when the search
         /// could not connect.
         /// </summary>
-        private bool _GetCamerasWithRecording(DVRMainUtilities du, int hour_offset, out bool[] recorded)
+        private bool _GetCamerasWithRecording(DVRMainUtilities dvr_utilities, int hour_offset, out bool[] recorded)
         {
             recorded = new bool[32];
             bool success = false;
@@ -570,7 +570,7 @@ namespace VideoClipServer
             // (AddSite makes one up when it is empty) would use its sites up.
             connection.SiteKey = PROGRAM_NAME;
             connection.IPAddress = Properties.Settings.Default.DVRAddress;
-            connection.GeneralPort = du.GetPortNumber(DVRMainUtilities.PortNames.Video);
+            connection.GeneralPort = dvr_utilities.GetPortNumber(DVRMainUtilities.PortNames.Video);
             connection.Username = user.Name;
             connection.Password = user.Password;
 
