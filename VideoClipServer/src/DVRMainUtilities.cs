@@ -170,7 +170,7 @@ namespace VideoClipServer
                     IConfig camera = source.Configs[INI_SECTION_CAMERA_HEAD + i.ToString()];
                     if (camera != null)
                     {
-                        retVal[i-1] = (camera.Get(INI_KEY_CAMERA_ENABLED, "0").Trim() == STATUS_ENABLED) ? true : false;
+                        retVal[i-1] = (camera.Get(INI_KEY_CAMERA_ENABLED, STATUS_NOT_ENABLED).Trim() == STATUS_ENABLED) ? true : false;
                         
                     }
                 }
