@@ -445,7 +445,7 @@ namespace VideoClipServer
                     }
                     catch (Exception ex)
                     {
-                        // No right to set the clock, or no way to here (mono: not supported).
+                        // No right to set the clock, or no way to do it here (mono: not supported).
                         e.Success = false;
                         e.Message = ex.Message;
                     }
